@@ -1,0 +1,11 @@
+namespace Spellbook.Cloud.Library
+{
+    public enum CloudTimeFilter
+    {
+        All,
+        Day,
+        Week,
+        Month,
+        Year,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Spellbook.Cloud.Library
+{
+    public enum SbCloudRequestStatus
+    {
+        Error,
+        Pending,
+        Success,
+        Ignored,
+        Failed,
+    }
+}
