@@ -188,8 +188,8 @@ namespace Spellbook.Cloud.Library
                     SbCloudResultFailed fail = result as SbCloudResultFailed;
                     if (fail != null)
                     {
-                        request.SetStatus(SbCloudRequestStatus.Failed);
                         request.SetErrorMessage(fail.Reason);
+                        request.SetStatus(SbCloudRequestStatus.Failed);
 
                         if (request == _init)
                             Disconnect(fail.Reason);
@@ -201,9 +201,9 @@ namespace Spellbook.Cloud.Library
                     if (blob != null && blob.Blob != null && blob.Blob.Data != null)
                         blob.Blob.Data = _compression.Decompress(blob.Blob.Data);
 
-                    request.SetStatus(SbCloudRequestStatus.Success);
                     request.SetErrorMessage(null);
                     request.SetResult(result);
+                    request.SetStatus(SbCloudRequestStatus.Success);
                 }
                 else
                 {
