@@ -49,7 +49,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Each request is polled once per frame until it leaves InProgress. Only then are its Status,
+    /// Each request is polled once per frame until it leaves Pending. Only then are its Status,
     /// Result and ErrorMessage read.
     /// </summary>
     IEnumerator Example()
@@ -59,7 +59,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         // This key is kept so the score lookup further down asks for the same player.
         string newCloudKey = "someNewKey" + R.Next(9999999);
         SbCloudRequestAddCloudKey addKeyRequest = _client.AddCloudKey(newCloudKey);
-        while (addKeyRequest.Status == SbCloudRequestStatus.InProgress)
+        while (addKeyRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -72,14 +72,14 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
             Debug.Log("Add key request failed.. Why? " + addKeyRequest.Status + " - " + addKeyRequest.ErrorMessage);
         }
 
-        // Stays 0 if the first SetBlob fails, so the Unchanged check below then runs with 0 as the
+        // Stays 0 if the first SetBlob fails, so the unchanged check below then runs with 0 as the
         // known id.
         int lastKnownBlobId = 0;
         byte[] myBlob = new byte[1800];
         R.NextBytes(myBlob);
 
         SbCloudRequestSetBlob setBlobRequest = _client.SetBlob(0, myBlob);
-        while (setBlobRequest.Status == SbCloudRequestStatus.InProgress)
+        while (setBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -96,7 +96,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         // The same bytes are sent again to slot 0. The expected status is Ignored, and any other
         // outcome is only logged.
         setBlobRequest = _client.SetBlob(0, myBlob);
-        while (setBlobRequest.Status == SbCloudRequestStatus.InProgress)
+        while (setBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -105,13 +105,13 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
             Debug.Log("Weird problem with my blob set. I was expecting an Ignored");
         }
 
-        // Passes the id returned by the set. The expected status is Unchanged.
+        // Passes the id returned by the set. The expected status is Failed.
         SbCloudRequestBlob getBlobRequest = _client.TryGetBlob(0, lastKnownBlobId);
-        while (getBlobRequest.Status == SbCloudRequestStatus.InProgress)
+        while (getBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
-        if (getBlobRequest.Status != SbCloudRequestStatus.Unchanged)
+        if (getBlobRequest.Status != SbCloudRequestStatus.Failed)
         {
             Debug.Log("Weird problem with my blob fetch. I was expecting a fail");
         }
@@ -119,7 +119,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         // Asks again with 0 as the known id. Result is null when no blob came back, so it is
         // checked before use.
         getBlobRequest = _client.TryGetBlob(0, 0);
-        while (getBlobRequest.Status == SbCloudRequestStatus.InProgress)
+        while (getBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -135,7 +135,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         }
 
         SbCloudRequestSetScore setScoreRequest = _client.SetScore("Lifetime Kills", 1);
-        while (setScoreRequest.Status == SbCloudRequestStatus.InProgress)
+        while (setScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -149,7 +149,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         }
 
         SbCloudRequestScoreByCloudKey getScoreRequest = _client.GetScore("Lifetime Kills", newCloudKey);
-        while (getScoreRequest.Status == SbCloudRequestStatus.InProgress)
+        while (getScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -165,8 +165,8 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
             Debug.Log("Get my score failed.. Why? " + getScoreRequest.Status + " - " + getScoreRequest.ErrorMessage);
         }
 
-        SbCloudRequestScoreboardByPage getScoreboardRequest = _client.GetScoreboard("Lifetime Kills", 0, 100, CloudTimeFilter.AllTime);
-        while (getScoreboardRequest.Status == SbCloudRequestStatus.InProgress)
+        SbCloudRequestScoreboardByPage getScoreboardRequest = _client.GetScoreboard("Lifetime Kills", 0, 100, CloudTimeFilter.All);
+        while (getScoreboardRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -218,7 +218,7 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
         var compression = new UnityGZipCompression();
         _client = new SbCloudClient(compression, "Example Game", logger);
         SbCloudRequestInit init = _client.Init(serverIp, 26393, myCloudKey, myPlayerName, mySecret);
-        while (init.Status == SbCloudRequestStatus.InProgress)
+        while (init.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }

@@ -36,8 +36,8 @@ public class SpellbookCloudDisplay : UnitySingleton<SpellbookCloudDisplay>, ISbC
 
         StartCoroutine(SpellbookCloudManager.Instance.GetScore(leaderboard, delegate (SbCloudRequestScoreByPlayer score)
         {
-            // Any status other than Ok is shown as "no posted score", whatever the cause.
-            if (score.Status != SbCloudRequestStatus.Ok)
+            // Any status other than Success is shown as "no posted score", whatever the cause.
+            if (score.Status != SbCloudRequestStatus.Success)
             {
                 lbRank.text = string.Empty;
                 lbUsername.text = "You have no posted score!";

@@ -240,24 +240,22 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestAddCloudKey addKeyRequest = _client.AddCloudKey(cloudKey);
 
-        while (addKeyRequest.Status == SbCloudRequestStatus.Processing)
+        while (addKeyRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
 
-        // Only errors are reported to the player; timeouts and cancels end silently.
+        // Only errors are reported to the player; failures end silently.
         switch (addKeyRequest.Status)
         {
             case SbCloudRequestStatus.Error:
                 MessageManager.Instance.DisplayMessage("Error: " + addKeyRequest.Status + " " + addKeyRequest.ErrorMessage);
                 break;
-            case SbCloudRequestStatus.Processing:
+            case SbCloudRequestStatus.Pending:
                 break;
             case SbCloudRequestStatus.Success:
                 break;
-            case SbCloudRequestStatus.Timeout:
-                break;
-            case SbCloudRequestStatus.Cancelled:
+            case SbCloudRequestStatus.Failed:
                 break;
         }
 
@@ -346,7 +344,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestInit init = _client.Init(serverIp, 26393, myCloudKey, playerName, "CLOUD_SECRET_PLACEHOLDER");
 
-        while (init.Status == SbCloudRequestStatus.Processing)
+        while (init.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -419,7 +417,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestSetBlob setBlobRequest = _client.SetBlob(index, blob);
 
-        while (setBlobRequest.Status == SbCloudRequestStatus.Processing)
+        while (setBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -433,11 +431,9 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
                 // The returned blob id is kept so a later fetch can name the version it last knew.
                 GameDataManager.LastKnownSaveId = setBlobRequest.Result.BlobId;
                 break;
-            case SbCloudRequestStatus.Processing:
+            case SbCloudRequestStatus.Pending:
                 break;
-            case SbCloudRequestStatus.Timeout:
-                break;
-            case SbCloudRequestStatus.Cancelled:
+            case SbCloudRequestStatus.Failed:
                 break;
         }
     }
@@ -469,7 +465,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
             yield break;
         }
 
-        while (getBlobRequest.Status == SbCloudRequestStatus.Processing)
+        while (getBlobRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -491,11 +487,9 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
                     binaryData(getBlobResult.Blob.Data);
                 }
                 break;
-            case SbCloudRequestStatus.Processing:
+            case SbCloudRequestStatus.Pending:
                 break;
-            case SbCloudRequestStatus.Timeout:
-                break;
-            case SbCloudRequestStatus.Cancelled:
+            case SbCloudRequestStatus.Failed:
                 break;
         }
     }
@@ -581,13 +575,13 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
         SbCloudRequestSetScore setScoreRequest = _client.SetScore(leaderboardName, score);
 
         // The wait text appears only if the request did not finish at once.
-        if (setScoreRequest.Status == SbCloudRequestStatus.Processing)
+        if (setScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").GetComponent<TextMeshProUGUI>().text = "Please wait, submitting high score!";
             PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").gameObject.SetActive(true);
         }
 
-        while (setScoreRequest.Status == SbCloudRequestStatus.Processing)
+        while (setScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -601,9 +595,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
                 PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").GetComponent<TextMeshProUGUI>().text = "High score submitted!";
                 PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").gameObject.SetActive(true);
                 break;
-            case SbCloudRequestStatus.Timeout:
-                break;
-            case SbCloudRequestStatus.Cancelled:
+            case SbCloudRequestStatus.Failed:
                 PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").GetComponent<TextMeshProUGUI>().text = "High score submit failed";
                 PanelManager.Instance.PanelsDictionary["WinPanel"].transform.FindChild("HighScore").gameObject.SetActive(true);
                 MessageManager.Instance.DisplayMessage("High score submit failed: " + setScoreRequest.ErrorMessage);
@@ -612,7 +604,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
     }
 
     /// <summary>
-    /// The callback is not called on error or timeout, so callers keep their own default.
+    /// The callback is not called on error, so callers keep their own default.
     /// </summary>
     public IEnumerator GetScore(string leaderboardName, Action<SbCloudRequestScoreByPlayer> result)
     {
@@ -635,7 +627,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestScoreByPlayer getScoreRequest = _client.GetScore(leaderboardName);
 
-        while (getScoreRequest.Status == SbCloudRequestStatus.Processing)
+        while (getScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -644,14 +636,12 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
         {
             case SbCloudRequestStatus.Error:
                 break;
-            case SbCloudRequestStatus.Processing:
+            case SbCloudRequestStatus.Pending:
                 break;
             case SbCloudRequestStatus.Success:
                 result(getScoreRequest);
                 break;
-            case SbCloudRequestStatus.Timeout:
-                break;
-            case SbCloudRequestStatus.Cancelled:
+            case SbCloudRequestStatus.Failed:
                 result(getScoreRequest);
                 break;
         }
@@ -679,7 +669,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestScoreboardByPage getScoreRequest = _client.GetScoreboard(leaderboardName, index, count, time);
 
-        while (getScoreRequest.Status == SbCloudRequestStatus.Processing)
+        while (getScoreRequest.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
@@ -715,12 +705,12 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
 			SbCloudRequestScoresByPlayer playerScores = _client.GetAllScores (_leaderboardPlayers [playerIndex]);
 
-			while (playerScores.Status == SbCloudRequestStatus.Processing) {
+			while (playerScores.Status == SbCloudRequestStatus.Pending) {
 				yield return null;
 			}
 
 			switch (playerScores.Status) {
-			case SbCloudRequestStatus.Cancelled:
+			case SbCloudRequestStatus.Failed:
 				MessageManager.Instance.DisplayMessage ("Request Failed, please try again!");
 				Debug.LogError ("Get all player scores failed: " + playerScores.Status);
 				break;
@@ -748,12 +738,12 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
 			SbCloudRequestScoresByPlayer clientScores = _client.GetAllScores (_clientPlayerObject);
 
-			while (clientScores.Status == SbCloudRequestStatus.Processing) {
+			while (clientScores.Status == SbCloudRequestStatus.Pending) {
 				yield return null;
 			}
 
 			switch (clientScores.Status) {
-			case SbCloudRequestStatus.Cancelled:
+			case SbCloudRequestStatus.Failed:
 				MessageManager.Instance.DisplayMessage ("Request Failed, please try again!");
 				Debug.LogError ("Get all player scores failed: " + clientScores.Status);
 				break;
