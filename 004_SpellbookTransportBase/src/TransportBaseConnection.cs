@@ -63,7 +63,7 @@ namespace Spellbook.Transport.Base
         protected ISpellbookLogger _logger;
 
         // if there are pending sends and disconnect is called with finishSends == true
-        private bool _disconOnSendComplete;
+        private bool _disconOnSendComplete, _disconCallInterface;
 
         /// <summary>
         /// The connection counts as fully connected only between SetIV and InternalDisconnect.
@@ -216,6 +216,7 @@ namespace Spellbook.Transport.Base
                     {
                         donow = false;
                         _disconOnSendComplete = true;
+                        _disconCallInterface = callInterface;
                     }
                 }
             }
@@ -294,10 +295,11 @@ namespace Spellbook.Transport.Base
                         // recursing.
                         complete = socket.ReceiveAsync(_recvArgs);
                     }
-                    catch (ObjectDisposedException) { }
+                    catch (ObjectDisposedException) { break; }
                     catch (Exception ex)
                     {
                         _logger.E(this, "ReceiveCompleted", ex);
+                        break;
                     }
 
                     if (!complete)
@@ -538,6 +540,9 @@ namespace Spellbook.Transport.Base
 
         private void SendCompleted(object sender, SocketAsyncEventArgs e)
         {
+            // Only the send that raised the event is counted here; queued sends that complete
+            // synchronously in the loop were counted by SendSocket.
+            var counted = false;
             try
             {
                 while (true)
@@ -549,18 +554,22 @@ namespace Spellbook.Transport.Base
                         break;
                     }
 
-                    stats.numCompletedSends++;
-                    stats.numBytesSent += e.BytesTransferred;
+                    if (!counted)
+                    {
+                        stats.numCompletedSends++;
+                        stats.numBytesSent += e.BytesTransferred;
+                        counted = true;
+                    }
 
                     lock (_sendLock)
                     {
                         _sendArgs.UserToken = null;
                         // The queue is drained here, so a disconnect deferred by
-                        // Disconnect(finishSends) runs now, without calling DisconnectInterface.
+                        // Disconnect(finishSends) runs now.
                         if (_toSend.Count == 0)
                         {
                             if (_disconOnSendComplete)
-                                InternalDisconnect(false);
+                                InternalDisconnect(_disconCallInterface);
 
                             break;
                         }
