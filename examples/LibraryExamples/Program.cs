@@ -13,8 +13,11 @@ namespace LibraryExamples {
         case "transport":
           TransportExample.Run(args.Length > 1 ? int.Parse(args[1]) : 26400);
           return 0;
+        case "cloud":
+          CloudExample.Run(args.Length > 1 ? int.Parse(args[1]) : 26393);
+          return 0;
         default:
-          Console.WriteLine("Usage: LibraryExamples nutility | transport [port]");
+          Console.WriteLine("Usage: LibraryExamples nutility | transport [port] | cloud [port]");
           return 1;
       }
     }
