@@ -69,12 +69,12 @@ namespace Tests.Cloud
         public void EachTimeFilterKeepsTheScoresSetWithinItsDays()
         {
             DateTime start = _now;
-            int[] daysAgo = { 400, 200, 20, 3, 0 };
+            double[] daysAgo = { 400, 200, 20, 3, 0.5 };
             for (int i = 0; i < daysAgo.Length; i++)
             {
                 string name = "P" + i;
                 Init("key-" + name, name);
-                _now = start.AddDays(-daysAgo[i]).AddHours(1);
+                _now = start.AddDays(-daysAgo[i]);
                 SetScore(name, i);
                 _now = start;
             }
