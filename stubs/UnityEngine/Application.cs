@@ -6,7 +6,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsPlayer = 2, Android = 11 }
+    public enum RuntimePlatform { Android = 11 }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -101,13 +101,18 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Print("log", message); }
+        public static void Log(object message, Object context) { Print("log", message); }
         public static void LogWarning(object message) { Print("warning", message); }
+        public static void LogWarning(object message, Object context) { Print("warning", message); }
         public static void LogError(object message) { Print("error", message); }
+        public static void LogError(object message, Object context) { Print("error", message); }
 
         public static void LogException(Exception exception)
         {
             Print("exception", exception.GetType().Name + ": " + exception.Message);
         }
+
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         /// <summary>Draws nothing: there is no scene view.</summary>
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -154,6 +159,16 @@ namespace UnityEngine
             lock (gate)
             {
                 Load().Strings[key] = value;
+                Save();
+            }
+        }
+
+        public static void DeleteKey(string key)
+        {
+            lock (gate)
+            {
+                Load().Ints.Remove(key);
+                Load().Strings.Remove(key);
                 Save();
             }
         }

@@ -182,8 +182,8 @@ namespace UnityEngine
                 foreach (Transform child in go.transform.children.ToArray()) Kill(child.gameObject);
                 foreach (Component c in go.components.ToArray()) KillComponent(c);
                 go.transform.parent?.children.Remove(go.transform);
-                go.destroyed = true;
                 objects.Remove(go);
+                go.destroyed = true;
             }
             else if (o is Component c && !(c is Transform))
             {

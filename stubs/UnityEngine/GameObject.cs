@@ -16,8 +16,6 @@ namespace UnityEngine
         internal bool keep, asset;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -26,13 +24,9 @@ namespace UnityEngine
             Engine.objects.Add(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         public string tag { get; set; }
         public Transform transform { get { return (Transform) components[0]; } }
+        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
 
         public bool activeInHierarchy
@@ -51,8 +45,6 @@ namespace UnityEngine
             active = value;
             if (was != activeInHierarchy) Engine.ActiveChanged(this, !was);
         }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T) AddComponent(typeof(T)); }
 

@@ -30,11 +30,6 @@ namespace UnityEngine
             foreach (Coroutine c in Engine.coroutines.Where(c => c.owner == this && c.methodName == methodName).ToList())
                 Engine.Stop(c);
         }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines.Where(c => c.owner == this).ToList()) Engine.Stop(c);
-        }
     }
 
     public class YieldInstruction

@@ -18,6 +18,9 @@ namespace UnityEngine
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
+        /// <summary>The rotation itself: rotations are kept as given, not combined with the parent's.</summary>
+        public Quaternion localRotation { get { return rotation; } set { rotation = value; } }
+
         public Vector3 position
         {
             get { return parentTransform == null ? localPosition : parentTransform.position + localPosition; }
