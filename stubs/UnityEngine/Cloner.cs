@@ -8,7 +8,9 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     /// <summary>
-    /// Clones a GameObject with its children and components as Unity does: a script's public and
+    /// What Unity's serializer does to scripts. A new script's serialized fields (public or [SerializeField])
+    /// left null are filled as Unity fills them: "" for a string, an empty array or list, a new [Serializable]
+    /// class. Clones a GameObject with its children and components as Unity does: a script's public and
     /// [SerializeField] fields are copied (an engine component's fields all), references to objects inside
     /// the cloned hierarchy point at their copies, lists, arrays and [Serializable] classes are copied deep.
     /// Awake and OnEnable run on the clone after everything is copied.
@@ -45,6 +47,29 @@ namespace UnityEngine
             return map[original];
         }
 
+        internal static void InitFields(MonoBehaviour script)
+        {
+            foreach (Type t in Chain(script.GetType(), typeof(MonoBehaviour)))
+            {
+                if (t.Assembly == typeof(Object).Assembly) continue;
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (!Serialized(f) || f.GetValue(script) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(script, "");
+                    else if (ft.IsArray) f.SetValue(script, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) || ft.IsSerializable && !ft.IsAbstract &&
+                             !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(script, Activator.CreateInstance(ft));
+                }
+            }
+        }
+
+        static bool Serialized(FieldInfo f)
+        {
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized;
+        }
+
         static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
         {
             var go = new GameObject(source.name) { tag = source.tag };
@@ -79,7 +104,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (!engine && (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsInitOnly || f.IsNotSerialized)) continue;
+                    if (!engine && !Serialized(f)) continue;
                     object value = Copy(f.GetValue(source), map, engine);
                     if (value != Skip) f.SetValue(target, value);
                 }

@@ -70,7 +70,11 @@ namespace UnityEngine
                 return t;
             }
             components.Add(c);
-            if (c is MonoBehaviour mb) Engine.Added(mb);
+            if (c is MonoBehaviour mb)
+            {
+                Cloner.InitFields(mb);
+                Engine.Added(mb);
+            }
             return c;
         }
 
