@@ -13,7 +13,7 @@ namespace UnityEngine
     /// </summary>
     public class WWW : IDisposable
     {
-        static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly HttpClient http = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(10) };
         readonly (string, int)? cacheKey;
         volatile bool done;
         byte[] data;
