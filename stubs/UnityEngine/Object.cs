@@ -46,7 +46,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
-        /// <summary>Active GameObjects, or components of active objects (behaviours also enabled).</summary>
+        /// <summary>Active GameObjects, or the components of active objects.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var found = new List<T>();
@@ -55,7 +55,7 @@ namespace UnityEngine
                 if (!go || !go.activeInHierarchy) continue;
                 if (go is T t) found.Add(t);
                 foreach (Component c in go.components)
-                    if (c is T tc && !(c is Behaviour b && !b.enabled)) found.Add(tc);
+                    if (c is T tc) found.Add(tc);
             }
             return found.ToArray();
         }

@@ -166,7 +166,8 @@ namespace UnityEngine
 
         internal static void StepAll()
         {
-            foreach (NavMeshAgent agent in Object.FindObjectsOfType<NavMeshAgent>()) agent.Step();
+            foreach (NavMeshAgent agent in Object.FindObjectsOfType<NavMeshAgent>())
+                if (agent.enabled) agent.Step();
         }
 
         void Step()
