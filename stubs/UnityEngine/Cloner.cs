@@ -22,6 +22,7 @@ namespace UnityEngine
 
         internal static Object Clone(Object original)
         {
+            if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
             {
