@@ -1,5 +1,7 @@
 // Stands in for the Anti-Cheat Toolkit's ObscuredTypes: each converts to and from its plain type and keeps the value
 // as it is (nothing hidden).
+using System;
+
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
     public struct ObscuredInt
@@ -50,6 +52,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public override string ToString() => _value.ToString();
     }
 
+    [Serializable]
     public sealed class ObscuredString
     {
         private readonly string _value;

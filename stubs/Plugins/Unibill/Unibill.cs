@@ -68,7 +68,7 @@ namespace Unibill.Impl
             PlayerPrefs.SetString(PrefsKey, JsonSerializer.Serialize(records));
         }
 
-        public static void Clear() => PlayerPrefs.DeleteKey(PrefsKey);
+        public static void Clear() => PlayerPrefs.SetString(PrefsKey, string.Empty);
 
         private static Dictionary<string, decimal> Load()
         {

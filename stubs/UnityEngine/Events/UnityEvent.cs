@@ -1,4 +1,6 @@
-// Stands in for Unity's UnityEngine.Events: UnityAction and UnityEvent (listeners called in the order they were added).
+// Stands in for Unity's UnityEngine.Events: UnityAction and UnityEvent (listeners called in the order they were added;
+// an instantiated copy of a control gets its own event with the same listeners).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -7,6 +9,7 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
+    [Serializable]
     public class UnityEvent
     {
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
@@ -26,6 +29,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
