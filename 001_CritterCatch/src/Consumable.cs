@@ -29,7 +29,7 @@ public class Consumable
     /// <summary>
     /// IMPORT CONSUMABLE ITEM VALUES
     /// </summary>
-    public string[] ConsumableItem(int id, float price, string name, string description, string effect, float cpower, float csize, bool useOnLoad)
+    public string[] ConsumableItem(int id, float price, string name, string description, string effect, float cpower, float csize, bool useOnLoad = false)
     {
         consumableId = id.ToString();
         // The float is formatted with the current culture, so the decimal separator can differ

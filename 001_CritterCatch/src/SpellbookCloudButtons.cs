@@ -48,7 +48,7 @@ public class SpellbookCloudButtons : MonoBehaviour, ISbCloudButtons
             + CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("SelectedDifficulty");
 
         // The score is cast to int before posting, so any fractional part is dropped.
-        StartCoroutine(UnitySingleton<SpellbookCloudManager>.Instance.SetScore(leaderboard, (int)EndGameManager.Instance.Score));
+        StartCoroutine(UnitySingleton<SpellbookCloudManager>.Instance.SetScore(leaderboard, (int)EndGameManager.Instance.Score, CritterCatchConstants.MinimumScore, CritterCatchConstants.MaximumScore, CritterCatchConstants.LeaderboardHigherIsBetter));
     }
 
     public void DisplayLeaderboard_Button(int playersToDisplay)

@@ -303,7 +303,7 @@ namespace CritterCatch.Managers
 
             // Every use is saved right away, so stock used in a level persists even if the level
             // is left early.
-            SaveManager.Instance.Save(CritterCatchConstants.SaveIndex.MainSave);
+            StartCoroutine(SaveManager.Instance.Save(CritterCatchConstants.SaveIndex.MainSave));
         }
 
         public string GetEquippedItemEffect(int equippedSlot)

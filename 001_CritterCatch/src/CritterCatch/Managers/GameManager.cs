@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CritterCatch.Control;
 using JetBrains.Annotations;
 using Spellbook.Cloud.Library;
 using TMPro;

@@ -1,6 +1,5 @@
 using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CritterCatch.Control;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -35,9 +35,7 @@ namespace CritterCatch.Managers
                 gameDataInventoryList.Clear();
             }
 
-			// The path is joined with no separator, so the file sits beside the data folder, not
-			// inside it.
-			File.Delete(Application.persistentDataPath + "Save" + ".critter");
+			File.Delete(Path.Combine(Application.persistentDataPath, SaveManager.SaveFile));
         }
 
         public void ClearPlayerPrefs()

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the leaderboard panel's button handlers.
+/// </summary>
+public interface ISbCloudButtons
+{
+}

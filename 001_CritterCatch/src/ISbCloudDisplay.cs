@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the leaderboard display.
+/// </summary>
+public interface ISbCloudDisplay
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks the Player object's item inventory; ItemInventoryGUI caches it.
+/// </summary>
+public class PlayerInventory : MonoBehaviour
+{
+}
