@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CritterCatch.Map;
 using TMPro;
 using UnityEngine;
 
@@ -36,10 +35,10 @@ namespace CritterCatch.Managers{
 				" - " + UnitySingleton<UIManager>.Instance.DifficultyToText(ObscuredPrefs.GetInt("SelectedDifficulty")) +
 				"\nCritters in goal: " + TotalGoals +
 				"\nMissed Critters: " + MissedPickups +
-				"\nCoins Collected: " + UnitySingleton<Goal>.Instance.CoinCount +
+				"\nCoins Collected: " + Map.Goal.Instance.CoinCount +
 				"\nScore: " + Score;
 
-			Unibiller.CreditBalance("Coins", UnitySingleton<Goal>.Instance.CoinCount);
+			Unibiller.CreditBalance("Coins", Map.Goal.Instance.CoinCount);
 
 			UnitySingleton<ConsumableManager>.Instance.equippedArray = new int[3];
 			ObscuredPrefs.SetInt("equippedItems0", 0);

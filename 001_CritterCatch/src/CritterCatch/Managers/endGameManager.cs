@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 
 namespace CritterCatch.Managers{
+	using Goal = CritterCatch.Map.Goal;
 	public partial class EndGameManager : UnitySingleton<EndGameManager>
 	{
 
