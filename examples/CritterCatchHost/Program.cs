@@ -1,0 +1,25 @@
+using System;
+
+namespace CritterCatchHost
+{
+    /// <summary>
+    /// The game's start: Main is loaded, then each line of standard input is one command (see the README);
+    /// the game's output goes to standard output. The end of the input quits the game, as closing it does.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main()
+        {
+            var host = new GameHost(Console.Out);
+            string line;
+            while (!host.HasQuit && (line = Console.ReadLine()) != null)
+            {
+                // Typed commands show on the terminal; piped ones are echoed so the output reads as a session.
+                if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
+                host.Do(line);
+            }
+            host.Do("quit");
+            Console.Out.Flush();
+        }
+    }
+}
