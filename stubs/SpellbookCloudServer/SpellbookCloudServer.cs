@@ -11,7 +11,8 @@ namespace Spellbook.Cloud.Server
 {
     /// <summary>
     /// Accepts cloud clients on one port (a session each, all served by one SbCloudMemoryServer) and
-    /// answers any HTTP GET on the other with 200. Port 0 takes a free port.
+    /// answers any HTTP GET on the other with 200. Port 0 takes a free port; the address is 127.0.0.1
+    /// unless another loopback address is given (tests use one apart from a stand-in a person runs).
     /// </summary>
     public class SpellbookCloudServer
     {
@@ -32,11 +33,11 @@ namespace Spellbook.Cloud.Server
             get { return ((IPEndPoint)_httpListener.LocalEndpoint).Port; }
         }
 
-        public SpellbookCloudServer(int port, int httpPort)
+        public SpellbookCloudServer(int port, int httpPort, IPAddress address = null)
         {
             Cloud = new SbCloudMemoryServer();
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _httpListener = new TcpListener(IPAddress.Loopback, httpPort);
+            _listener = new TcpListener(address ?? IPAddress.Loopback, port);
+            _httpListener = new TcpListener(address ?? IPAddress.Loopback, httpPort);
         }
 
         public void Start()
