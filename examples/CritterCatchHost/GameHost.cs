@@ -11,6 +11,7 @@ using System.Threading;
 using CritterCatch.Managers;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
@@ -27,12 +28,11 @@ namespace CritterCatchHost
     /// static classes of this namespace, each with a <c>public static void Build()</c>, in files of their own;
     /// they are found by name, so a scene whose builder is not there yet loads empty.</item>
     /// <item>A new GameHost starts the game as a fresh process would: the engine reset, the static fields of
-    /// the game and the plug-ins set back to their first values (default, then their static initializer
-    /// again), the scenes registered, Main loaded and one frame run.</item>
+    /// the game and the plug-ins set back to their first values, the scenes registered, Main loaded and one frame run.</item>
     /// <item><see cref="Do"/> runs one command (see the README) and then a frame; <c>wait</c> runs frames.
-    /// Each frame takes at least 1 ms of real time, so replies from the network (which arrive in real time)
-    /// have time to come in while a <c>wait</c> runs; <see cref="RunUntil"/> runs frames until a condition
-    /// holds or a real-time limit passes.</item>
+    /// Replies from the network arrive in real time, so each frame takes some real time too: 1/60 s in the
+    /// program, as on a device; at least 1 ms in tests, which wait for replies with <see cref="RunUntil"/>
+    /// (frames until a condition holds or a real-time limit passes).</item>
     /// <item>Everything printed on Console.Out (the engine's [log], [audio], [scene]... lines and the host's
     /// answers) is kept in <see cref="Output"/> and copied to the echo writer, if any.</item>
     /// </list>
@@ -43,15 +43,22 @@ namespace CritterCatchHost
             { "Main", "Level_001", "Level_002", "Level_003", "Level_004", "Level_005", "Tutorial" };
 
         readonly Capture _capture;
+        readonly Stopwatch _clock = Stopwatch.StartNew();
+        readonly double _frameMilliseconds;
+        double _frameStart;
         int _taken;
 
-        public GameHost(TextWriter echo = null)
+        /// <summary>
+        /// Starts the game; its output is kept and copied to echo. Each frame takes at least frameMilliseconds of
+        /// real time (the program runs in real time, 60 frames a second; tests at least 1 ms a frame).
+        /// </summary>
+        public GameHost(TextWriter echo = null, double frameMilliseconds = 1)
         {
+            _frameMilliseconds = frameMilliseconds;
             _capture = new Capture(echo);
             Console.SetOut(_capture);
             EngineHost.Reset();
-            ResetStatics(typeof(GameManager).Assembly);
-            ResetStatics(typeof(UltimateJoystick).Assembly);
+            ResetStatics();
             Action level = Builder("LevelScene"), tutorial = Builder("TutorialScene");
             EngineHost.RegisterScene(0, SceneNames[0], MainScene.Build);
             for (int i = 1; i <= 5; i++) EngineHost.RegisterScene(i, SceneNames[i], level);
@@ -152,7 +159,9 @@ namespace CritterCatchHost
         void Frame(params KeyCode[] held)
         {
             EngineHost.Frame(held);
-            Thread.Sleep(1);
+            double left;
+            while ((left = _frameStart + _frameMilliseconds - _clock.Elapsed.TotalMilliseconds) > 0) Thread.Sleep(Math.Max(1, (int) left));
+            _frameStart = _clock.Elapsed.TotalMilliseconds;
         }
 
         // ---- input ----
@@ -296,7 +305,7 @@ namespace CritterCatchHost
 
         static void Panels()
         {
-            IEnumerable<string> open = EngineHost.Objects.Where(go => go.CompareTag("Panel") && go.activeInHierarchy).Select(go => go.name);
+            IEnumerable<string> open = EngineHost.Objects.Where(go => go.tag == "Panel" && go.activeInHierarchy).Select(go => go.name);
             Console.Out.WriteLine("panels: " + (open.Any() ? string.Join(", ", open) : "none"));
         }
 
@@ -317,20 +326,31 @@ namespace CritterCatchHost
         }
 
         /// <summary>
-        /// Sets every static field of the assembly's types back to its first value, as a new process has it:
-        /// the default, then the type's static initializer once more. Open generic types are left alone (a
+        /// Sets every static field of the game's and the plug-ins' types (and of the ads and social stand-ins,
+        /// which the engine's reset leaves) back to its first value, as a new process has it. The first values are read when the first host of the process starts, before any game
+        /// code runs; an empty collection comes back as a new empty one. Open generic types are left alone (a
         /// UnitySingleton's Instance then holds a destroyed object, which counts as none).
         /// </summary>
-        static void ResetStatics(Assembly assembly)
+        static void ResetStatics()
+        {
+            if (_firstValues == null)
+                _firstValues = typeof(GameManager).Assembly.GetTypes().Concat(typeof(UltimateJoystick).Assembly.GetTypes())
+                    .Concat(new[] { typeof(Advertisement), typeof(Social) }).SelectMany(FirstValues).ToList();
+            foreach ((FieldInfo field, Func<object> first) in _firstValues) field.SetValue(null, first());
+        }
+
+        static List<(FieldInfo, Func<object>)> _firstValues;
+
+        static IEnumerable<(FieldInfo, Func<object>)> FirstValues(Type type)
         {
             const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            foreach (Type type in assembly.GetTypes())
+            if (type.ContainsGenericParameters || type.Name.StartsWith("<")) yield break;
+            foreach (FieldInfo field in type.GetFields(statics))
             {
-                if (type.ContainsGenericParameters || type.Name.StartsWith("<")) continue;
-                foreach (FieldInfo field in type.GetFields(statics))
-                    if (!field.IsLiteral && !field.IsInitOnly)
-                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                type.TypeInitializer?.Invoke(null, null);
+                if (field.IsLiteral || field.IsInitOnly) continue;
+                object value = field.GetValue(null);
+                if (value is ICollection c && c.Count == 0) yield return (field, () => Activator.CreateInstance(value.GetType()));
+                else yield return (field, () => value);
             }
         }
 

@@ -10,7 +10,7 @@ namespace CritterCatchHost
     {
         public static void Main()
         {
-            var host = new GameHost(Console.Out);
+            var host = new GameHost(Console.Out, 1000.0 / 60);
             string line;
             while (!host.HasQuit && (line = Console.ReadLine()) != null)
             {
