@@ -120,7 +120,7 @@ namespace CritterCatchHost
                     case "key":
                         if (!Enum.TryParse(Word(args, 0), true, out KeyCode key)) throw new HostError("no key " + args[0]);
                         Frame(key);
-                        return;
+                        break;
                     case "quit":
                         EngineHost.Quit();
                         return;

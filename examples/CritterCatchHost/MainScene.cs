@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CritterCatch.Billing;
 using CritterCatch.Managers;
 using CritterCatch.Player;
@@ -82,10 +81,10 @@ namespace CritterCatchHost
             // GooglePlayManagerOLD is a UnitySingleton<GooglePlayManager>: waking first, it finds no
             // GooglePlayManager on its object and leaves Instance to the real one, which wakes next.
             Own<GooglePlayManagerOLD>();
-            Own<GooglePlayManager>().GoogleFriends = new List<string>();
+            Own<GooglePlayManager>();
             Obj("AudioManager", null, null, typeof(AudioSource), typeof(AudioManager));
             Own<Character>();
-            Own<GameManager>().WorldParticles = new GameObject[0];
+            Own<GameManager>();
         }
 
         static GameObject LevelSelect(Transform canvas)
