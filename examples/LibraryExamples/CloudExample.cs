@@ -4,14 +4,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using NUtility.Shared.Logging;
+using Assets.Spellbook.Cloud.Unity;
 using NUtility.Shared.Network;
 using Spellbook.Cloud.Library;
 
 namespace LibraryExamples {
   /// <summary>
   /// Every ISbCloudClient call for two players against the cloud stand-in (stubs/SpellbookCloudServer), printing
-  /// what comes back. cloud.gameservice.example is reached through HOST_MAP.
+  /// what comes back. cloud.gameservice.example is reached through HOST_MAP. The clients log through the game's
+  /// SpellbookUnityCloudLogger, whose lines come out as the Unity console's ([log] ..., [warning] ...).
   /// </summary>
   public static class CloudExample {
     private const string Game = "Example Game";
@@ -83,7 +84,7 @@ namespace LibraryExamples {
     }
 
     private static SbCloudClient NewClient() {
-      return new SbCloudClient(new UnityGZipCompression(), Game, new SpellbookNullLogger());
+      return new SbCloudClient(new UnityGZipCompression(), Game, new SpellbookUnityCloudLogger());
     }
 
     /// <summary>
