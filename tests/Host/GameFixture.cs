@@ -2,6 +2,7 @@ extern alias cloudserver;
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using cloudserver::Spellbook.Cloud.Server;
 using CritterCatch.Managers;
 using CritterCatchHost;
@@ -22,20 +23,34 @@ namespace Tests.Host
     }
 
     /// <summary>
-    /// The cloud stand-in, started once, on 127.0.0.2 (apart from one a person may run on 127.0.0.1): the
-    /// game's port 26393 and a web page on a free port for the internet check. One start of the game warms
-    /// the process up, so the first test's start-up load is not slowed past the loading panel's time-out
-    /// (10 s of game time, well under a second of real time at 1 ms a frame).
+    /// The cloud stand-in, started once, on a loopback address of its own (127.0.0.2, or the next free one when
+    /// another test run has it; apart from a stand-in a person runs on 127.0.0.1): the game's port 26393 and a
+    /// web page on a free port for the internet check. One start of the game warms the process up, so the first
+    /// test's start-up load is not slowed past the loading panel's time-out (10 s of game time, well under a
+    /// second of real time at 1 ms a frame).
     /// </summary>
     public sealed class CloudFixture : IDisposable
     {
-        public const string Address = "127.0.0.2";
+        public static string Address { get; private set; }
 
-        public SpellbookCloudServer Server { get; } = new SpellbookCloudServer(26393, 0, IPAddress.Parse(Address));
+        public SpellbookCloudServer Server { get; }
 
         public CloudFixture()
         {
-            Server.Start();
+            for (int last = 2; Server == null; last++)
+            {
+                var server = new SpellbookCloudServer(26393, 0, IPAddress.Parse("127.0.0." + last));
+                try
+                {
+                    server.Start();
+                }
+                catch (SocketException) when (last < 20)
+                {
+                    continue;
+                }
+                Server = server;
+                Address = "127.0.0." + last;
+            }
             using (var device = new Device(this)) device.Start();
         }
 
