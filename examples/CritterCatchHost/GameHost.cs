@@ -28,7 +28,8 @@ namespace CritterCatchHost
     /// static classes of this namespace, each with a <c>public static void Build()</c>, in files of their own;
     /// they are found by name, so a scene whose builder is not there yet loads empty.</item>
     /// <item>A new GameHost starts the game as a fresh process would: the engine reset, the static fields of
-    /// the game and the plug-ins set back to their first values, the scenes registered, Main loaded and one frame run.</item>
+    /// the game and the plug-ins set back to their first values, the scenes registered, Main loaded and one
+    /// frame run.</item>
     /// <item><see cref="Do"/> runs one command (see the README) and then a frame; <c>wait</c> runs frames.
     /// Replies from the network arrive in real time, so each frame takes some real time too: 1/60 s in the
     /// program, as on a device; at least 1 ms in tests, which wait for replies with <see cref="RunUntil"/>
@@ -101,7 +102,7 @@ namespace CritterCatchHost
             return named.FirstOrDefault(go => go.activeInHierarchy) ?? named.FirstOrDefault();
         }
 
-        /// <summary>Runs one command line, then a frame.</summary>
+        /// <summary>Runs one command line, then a frame (wait runs its frames, quit none).</summary>
         public void Do(string line)
         {
             if (HasQuit) return;
