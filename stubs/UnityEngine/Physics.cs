@@ -88,13 +88,15 @@ namespace UnityEngine
         internal static void Step()
         {
             List<Collider> all = Colliders();
+            Vector3[] at = all.Select(c => c.transform.position).ToArray();
+            float[] radius = all.Select(c => c.Radius).ToArray();
             var now = new List<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if (a.gameObject == b.gameObject) continue;
-                    if (Vector3.Distance(a.transform.position, b.transform.position) > a.Radius + b.Radius) continue;
+                    float dx = at[i].x - at[j].x, dy = at[i].y - at[j].y, dz = at[i].z - at[j].z, r = radius[i] + radius[j];
+                    if (dx * dx + dy * dy + dz * dz > r * r || ReferenceEquals(a.gameObject, b.gameObject)) continue;
                     if (Within(a.transform, b.transform) || Within(b.transform, a.transform)) continue;
                     now.Add((a, b));
                 }
