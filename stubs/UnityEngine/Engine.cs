@@ -299,7 +299,10 @@ namespace UnityEngine
             return op;
         }
 
-        /// <summary>Destroys every object DontDestroyOnLoad did not keep, then builds the scene and wakes it.</summary>
+        /// <summary>
+        /// Destroys every object DontDestroyOnLoad did not keep, then builds the scene and wakes it; what its Awake
+        /// destroyed is gone before the first frame, so it gets no Start.
+        /// </summary>
         internal static void LoadNow(Scene scene)
         {
             ProcessDestroys();
@@ -316,6 +319,7 @@ namespace UnityEngine
             {
                 Resume();
             }
+            ProcessDestroys();
         }
 
         static void ProcessLoad()
