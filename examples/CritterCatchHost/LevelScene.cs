@@ -37,6 +37,7 @@ namespace CritterCatchHost
             Loading(canvas);
             Message(canvas);
             ForceUsername(canvas);
+            Leaderboard(canvas);
 
             Player(PlayerStart);
             Own<Goal>();
@@ -212,9 +213,10 @@ namespace CritterCatchHost
         {
             Obj("AudioManager", null, null, typeof(AudioSource), typeof(AudioManager));
             Own<SaveManager>();
-            Own<SpellbookCloudManager>();
+            Obj("SpellbookCloud", null, null, typeof(SpellbookCloudManager), typeof(SpellbookCloudDisplay));
             Own<NetworkConnectivityManager>();
             Own<MessageManager>();
+            Own<LoadingDisplay>();
             Obj("PurchaseManager", null, null, typeof(InitializeBilling), typeof(PurchaseManager));
             Own<FacebookManager>();
             Own<GooglePlayManager>();
@@ -296,6 +298,27 @@ namespace CritterCatchHost
             Label("Hint", box, "Letters and digits");
             Input("ForceUsernameInput", box);
             Button("ForceUsernameSubmit", panel.transform);
+        }
+
+        /// <summary>
+        /// The results board GameManager fills (and opens) when a round ended and the level is played again,
+        /// and the loading panel the board's fetch shows.
+        /// </summary>
+        static void Leaderboard(Transform canvas)
+        {
+            GameObject panel = Panel("Leaderboard", canvas);
+            Transform p = panel.transform;
+            Transform box = Ui("LeaderBox", p).transform;
+            Transform row = Ui("PlayerRow", Ui("Player_Position", box).transform).transform;
+            foreach (string column in new[] { "Rank", "Username", "Score" }) Text(column, row);
+            Ui("Content", Ui("ScrollView", box).transform);
+            Text("TotalCount", p);
+            Label("FilterText", Dropdown("Filter", p, "Filter", "Month", "Week", "Day", "All").transform, "Month");
+            Label("MapText", Dropdown("Map", p, "Map", "Map 1", "Map 2", "Map 3", "Map 4").transform, "Map");
+            Label("DifficultyText", Dropdown("Difficulty", p, "Difficulty", "Novice", "Easy", "Normal", "Hard", "Very Hard",
+                "Master", "Insane").transform, "Difficulty");
+            Button("Button_CloseLeaderboard", p, Show(panel, false));
+            Label("LoadingText", Panel("Loading", canvas).transform, "Loading...");
         }
 
         /// <summary>

@@ -259,6 +259,9 @@ namespace Tests.Host
             _device.Do("click Replay");
             _device.Until(() => GameTimeManager.Instance && GameTimeManager.Instance.WorldRoundTime > 100, "the level starts again");
             Assert.Equal(1f, Time.timeScale);
+            // The round's end asked for the results board; the next scene with a GameManager shows it.
+            _device.Until(() => Device.Active("Leaderboard") && Rows().Length > 0, "the last round's board shows");
+            Assert.DoesNotContain("[exception]", _device.Do("click Button_CloseLeaderboard"));
 
             _device.Do("click Button_InGameSettings");
             Assert.True(Device.Active("OptionsPanel"));

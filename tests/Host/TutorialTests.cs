@@ -43,6 +43,9 @@ namespace Tests.Host
             Assert.True(GameDataManager.CompletedTutorial);
             _device.Until(() => Application.loadedLevelName == "Main", "the menu loads");
             _device.Until(() => _device.ReadSave().CompletedTutorial, "the tutorial is saved as done");
+            // The menu's copy of LoadManager was destroyed in Awake, so it started no second load that would stop
+            // later saves.
+            Assert.True(LoadManager.IsDoneLoading);
             _device.Do("click GoToLevelSelect", "wait 0.5");
             Assert.Equal("Main", Application.loadedLevelName);
             Assert.True(Device.Active("LevelSelect"));
