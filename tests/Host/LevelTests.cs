@@ -55,7 +55,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G6_TheRoundSpawnsCrittersCandyCoinsAndCagedCritters()
+        public void G6_TheRoundSpawnsCrittersCandyCoinsAndCagedCrittersTheButtonsFree()
         {
             Enter();
             // 35 in the spawn box, 12 on the critter spots, 3 held up by the drop button.
@@ -66,6 +66,15 @@ namespace Tests.Host
             GameObject[] caged = Tagged("Caged");
             Assert.Equal(4, caged.Length);
             Assert.All(caged, c => Assert.Equal("CageCritters", c.transform.parent.name));
+
+            // Standing on the cage's button frees them; on the drop button, the critters held up fall.
+            _device.Do("goto CageButton", "wait 1.6");
+            Assert.All(caged, c => Assert.Equal(("Pickup", "WorldPickups"), (c.tag, c.transform.parent.name)));
+            _device.Do("wait 2.1");
+            Assert.False(Device.Active("CageWall1"));
+            _device.Do("goto SpawnButton", "wait 2.1");
+            GameObject held = GameHost.Find("DropCritter1");
+            Assert.Equal((null, true), (held.transform.parent, held.GetComponent<Rigidbody>().useGravity));
         }
 
         [Fact]
