@@ -23,7 +23,7 @@ namespace CritterCatchHost
     /// </summary>
     public static class LevelScene
     {
-        public static readonly Vector3 PlayerStart = new Vector3(10, 0, 0);
+        static readonly Vector3 PlayerStart = new Vector3(10, 0, 0);
         static readonly string[] Critters = { "cat", "cow", "dog", "duck", "frog", "pig", "rabbit", "sheep" };
 
         public static void Build()
