@@ -97,7 +97,6 @@ namespace CritterCatch.Managers
                 // Shows 20 entries starting at rank 0, filtered to the current month to match the
                 // "Month" label set above.
                 SpellbookCloudDisplay.Instance.DisplayClientScoreAndLeaderboard(boardName, 0, 20, CloudTimeFilter.Month);
-                panel.gameObject.SetActive(true);
                 ObscuredPrefs.SetBool("displayLeaderboards", false);
             }
         }
