@@ -1,14 +1,11 @@
 // Stands in for Unibill (Unibiller and the Unibill types): virtual currency balances are kept for real in the
-// PlayerPrefs; every purchase is answered unpaid, so only a test's own call can record one.
+// PlayerPrefs; every purchase is answered unpaid.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Unibill;
 using Unibill.Impl;
 using UnityEngine;
-
-[assembly: InternalsVisibleTo("Tests")]
 
 namespace Unibill
 {
@@ -121,14 +118,4 @@ public static class Unibiller
     }
 
     public static void clearTransactions() => BillingRecords.Clear();
-
-    /// <summary>
-    /// Test only: records a paid purchase of id, credits the currency it grants, if any, and reports it complete.
-    /// </summary>
-    internal static void RecordTestPurchase(string id, string currency = null, decimal amount = 0)
-    {
-        BillingRecords.Set("purchases:" + id, GetPurchaseCount(id) + 1);
-        if (currency != null) CreditBalance(currency, amount);
-        onPurchaseCompleteEvent?.Invoke(new PurchaseEvent(new PurchasableItem(id)));
-    }
 }
