@@ -498,7 +498,8 @@ namespace Spellbook.Transport.Base
                 seg = new ArraySegment<byte>(bytes, 0, length);
                 list.Add(seg);
 
-                // set it
+                // set it; a single buffer left by a HEADER_NONE send is cleared first
+                _sendArgs.SetBuffer(null, 0, 0);
                 _sendArgs.BufferList = list;
             }
              

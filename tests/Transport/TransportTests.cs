@@ -76,6 +76,15 @@ namespace Tests.Transport {
     }
 
     [Fact]
+    public void AHeaderlessSendMayBeFollowedByAFramedOne() {
+      var client = TestClient.Connect(StartServer(TransportHeader.HEADER_U8), TransportHeader.HEADER_U8);
+      Assert.True(client.Connection.Send(new byte[] { 2, 7, 8 }, 3, TransportHeader.HEADER_NONE));
+      Assert.Equal(new byte[] { 7, 8 }, client.Next());
+      Assert.True(client.Connection.Send(new byte[] { 9 }));
+      Assert.Equal(new byte[] { 9 }, client.Next());
+    }
+
+    [Fact]
     public void HeadersHoldTheLengthLittleEndianWithinTheirLimits() {
       var buffer = new byte[4];
       TransportUtil.PopulateHeader(buffer, 300, TransportHeader.HEADER_U16);
