@@ -342,6 +342,9 @@ namespace UnityEngine
 
         internal static void Frame()
         {
+            // Destroys asked between frames (the host's input, still in the last frame's time) take effect before this
+            // frame runs, so a cloud reply its coroutines read at once never meets the old objects.
+            ProcessDestroys();
             frameCount++;
             Time.Advance(1f / 60f);
             RunStarts();
