@@ -121,8 +121,11 @@ namespace Tests.Host
             Assert.Equal(2, Goal.Instance.GoalCount);
             _device.Do("key Space", "wait 1.1");
             Assert.Equal("1", Device.Text("GoalUI"));
+            int lying = Tagged("Coin").Length;
             Assert.Contains("[audio] Coin", _device.Do("goto Coin(Clone)", "goto Coin(Clone)"));
-            Assert.InRange(Goal.Instance.CoinCount, 2, 4);
+            // The two and any that lie close enough to be touched with them (coins spawn at random): each once.
+            Assert.Equal(lying - Tagged("Coin").Length, Goal.Instance.CoinCount);
+            Assert.True(Goal.Instance.CoinCount >= 2);
             Assert.Equal(Goal.Instance.CoinCount.ToString(), Device.Text("CoinUI"));
         }
 
