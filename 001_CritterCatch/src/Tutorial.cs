@@ -81,7 +81,7 @@ public class Tutorial : UnitySingleton<Tutorial>
         }
 
         // Player carries coin to end step 4
-		if (!_hasStep7 && _hasStep6 && _hasStep5 && _hasStep4 && _hasStep3 && _hasStep3 && _hasStep2 && CritterCatch.Map.Goal.Instance.GoalCount >= 1)
+		if (!_hasStep7 && _hasStep6 && _hasStep5 && _hasStep4 && _hasStep3 && _hasStep2 && _hasStep1 && CritterCatch.Map.Goal.Instance.GoalCount >= 1)
         {
             // Set at once so the save and the ending run a single time.
             _hasStep7 = true;

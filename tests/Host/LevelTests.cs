@@ -189,19 +189,20 @@ namespace Tests.Host
             Enter(1, "Speed1");
             Assert.Equal(9, ObscuredPrefs.GetInt("equippedItems0"));
             decimal coins = Unibiller.GetCurrencyBalance("Coins");
-            WinRound();
-            Assert.True(Device.Active("StarOn2"));
-            Assert.False(Device.Active("StarOn3"));
+            WinRound(false);
             int collected = Goal.Instance.CoinCount;
             Assert.Contains("Critters in goal: 10\nMissed Critters: 40\nCoins Collected: " + collected + "\nScore: ", Device.Text("WinStatsText"));
             Assert.Equal(coins + collected, Unibiller.GetCurrencyBalance("Coins"));
             Assert.Equal(0, ObscuredPrefs.GetInt("equippedItems0"));
-            _device.Until(() => File.Exists(_device.SavePath) && Stars(_device.ReadSave(), 1, 5) == 2, "the stars are saved");
 
+            // Left at once, while the stars still show: the round is saved all the same.
             _device.Do("click Button_MainMenu");
+            _device.Until(() => File.Exists(_device.SavePath) && Stars(_device.ReadSave(), 1, 5) == 2, "the stars are saved");
             _device.Until(() => Device.Active("Leaderboard") && Rows().Length > 0, "the level's leaderboard shows");
             Assert.StartsWith("Total ", Device.Text("TotalCount"));
-            _device.Do("click Button_CloseLeaderboard", "click GoToLevelSelect", "click Button_Level1");
+            _device.Do("click Button_CloseLeaderboard", "click GoToLevelSelect");
+            Assert.True(Device.Interactable("Button_Level2"));
+            _device.Do("click Button_Level1");
             Assert.True(Device.Active("DifficultyStar2"));
             Assert.False(Device.Active("DifficultyStar3"));
         }
@@ -212,6 +213,8 @@ namespace Tests.Host
             Start(null);
             Enter();
             WinRound();
+            Assert.True(Device.Active("StarOn2"));
+            Assert.False(Device.Active("StarOn3"));
             int score = EndGameManager.Instance.Score;
             _device.Do("click Button_PostScore");
             _device.Until(() => Device.Active("ForceUsername"), "a name is asked");
@@ -578,8 +581,9 @@ namespace Tests.Host
                 _device.Do("goto CritterSpot" + (i + 1), i < pickups.Length ? pickups[i] : "key Space", "wait 1.1");
         }
 
-        /// <summary>Ten critters into Goal1 and two coins (or more, lying close), then the round's end and its save.</summary>
-        private void WinRound()
+        /// <summary>Ten critters into Goal1 and two coins (or more, lying close), then the round's end: the win panel, and unless
+        /// starsShown is false the stars to their end and the round's save.</summary>
+        private void WinRound(bool starsShown = true)
         {
             Collect(10);
             _device.Do("goto Goal1");
@@ -588,7 +592,9 @@ namespace Tests.Host
             Assert.Equal("10", Device.Text("GoalUI"));
             int saved = GameDataManager.LastKnownSaveId;
             SkipTo(0.5f);
-            _device.Until(() => Device.Active("WinPanel") && Bgm.volume > 0, "the round is won");
+            _device.Until(() => Device.Active("WinPanel"), "the round is won");
+            if (!starsShown) return;
+            _device.Until(() => Bgm.volume > 0, "the stars are shown");
             _device.Until(() => GameDataManager.LastKnownSaveId != saved, "the round's save is uploaded");
         }
 

@@ -195,8 +195,11 @@ namespace Tests.Host
 
             _device.Do("click Bear");
             Assert.Equal("You don't own this character", Device.Text("SelectedCharacterText"));
+            int coins = int.Parse(Device.Text("Coins"));
             _device.Do("click purchaseChar_Button");
             Assert.True(Device.Active("PurchaseCharacter"));
+            Assert.Equal(new[] { coins.ToString(), "1000", (coins - 1000).ToString() },
+                new[] { "PlayerCoinsAmt", "ItemCostAmt", "PlayerCoinsAfterPurchaseAmt" }.Select(n => Device.Text("PurchaseCharacter/PurchaseBox/" + n)));
             _device.Do("click CompleteCharacterPurchase", "wait 2");
             Assert.True(Device.Active("CharacterSelectPanel/Bear/LockedCharacter"));
             Assert.Equal("Cat", ObscuredPrefs.GetString("Character"));

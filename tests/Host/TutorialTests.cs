@@ -53,7 +53,8 @@ namespace Tests.Host
 
         /// <summary>
         /// The item can be used only once it is equipped and shown (step 5); a critter already in the goal ends
-        /// the tutorial only when the gravity item is used after that (step 6).
+        /// the tutorial only when the gravity item is used after that (step 6), and only once the step 1 flag
+        /// was touched.
         /// </summary>
         [Fact]
         public void TheStepsGoInOrder()
@@ -67,7 +68,9 @@ namespace Tests.Host
             Assert.False(Device.Interactable("EquippedConsumable0"));
             _device.Do("wait 2.1");
             Assert.False(Tutorial.Instance._hasStep7);
-            _device.Do("click EquippedConsumable0", "wait 0.1");
+            _device.Do("click EquippedConsumable0", "wait 1");
+            Assert.False(Tutorial.Instance._hasStep7);
+            _device.Do("goto Step1Trigger", "wait 0.1");
             Assert.True(Tutorial.Instance._hasStep7);
             _device.Do("wait 2");
             Assert.True(Device.Active("WinPanel"));

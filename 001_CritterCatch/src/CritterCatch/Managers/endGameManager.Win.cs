@@ -46,7 +46,9 @@ namespace CritterCatch.Managers{
 			ObscuredPrefs.SetInt("equippedItems2", 0);
 
 			// The stars count real time, as the game is paused; the music fades back in after them.
-			yield return StartCoroutine(ActivateStars());
+			// They run on their own, so the round is saved while they still show.
+			StartCoroutine(ActivateStars());
+			yield break;
 		}
 	}
 }

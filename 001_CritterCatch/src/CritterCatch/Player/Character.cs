@@ -169,6 +169,7 @@ namespace CritterCatch.Player
         public void PurchaseThisCharacter()
         {
             UIManager.Instance.TogglePanel("PurchaseCharacter", true);
+            UIManager.Instance.PopulateCharacterPurchasePanel(characterName, GetCharactercost());
         }
 
         public void TryToSetCharacter(string cName)
