@@ -24,12 +24,13 @@ namespace CritterCatchHost
     /// person types into input, and keeps what the game prints.
     /// <list type="bullet">
     /// <item>Scenes, by build index: Main 0 (<see cref="MainScene"/>), Level_001 to Level_005 1 to 5
-    /// (<c>LevelScene.Build</c>), Tutorial 6 (<c>TutorialScene.Build</c>). LevelScene and TutorialScene are
+    /// (<c>LevelScene.Build</c>), Tutorial 6 (<c>TutorialScene.Build</c>), LevelLoader 7 (an object with
+    /// LoadingProgress), BundleLoader 8 (an object with LoadAssetBundles). LevelScene and TutorialScene are
     /// static classes of this namespace, each with a <c>public static void Build()</c>, in files of their own;
     /// they are found by name, so a scene whose builder is not there yet loads empty.</item>
     /// <item>A new GameHost starts the game as a fresh process would: the engine reset, the static fields of
-    /// the game and the plug-ins set back to their first values, the scenes registered, Main loaded and one
-    /// frame run.</item>
+    /// the game and the plug-ins set back to their first values, the scenes registered, Main (or the scene
+    /// named, as Play in the editor starts the open scene) loaded and one frame run.</item>
     /// <item><see cref="Do"/> runs one command (see the README) and then a frame; <c>wait</c> runs frames.
     /// Replies from the network arrive in real time, so each frame takes some real time too: 1/60 s in the
     /// program, as on a device; at least 1 ms in tests, which wait for replies with <see cref="RunUntil"/>
@@ -41,7 +42,7 @@ namespace CritterCatchHost
     public sealed class GameHost
     {
         public static readonly string[] SceneNames =
-            { "Main", "Level_001", "Level_002", "Level_003", "Level_004", "Level_005", "Tutorial" };
+            { "Main", "Level_001", "Level_002", "Level_003", "Level_004", "Level_005", "Tutorial", "LevelLoader", "BundleLoader" };
 
         readonly Capture _capture;
         readonly Stopwatch _clock = Stopwatch.StartNew();
@@ -50,10 +51,11 @@ namespace CritterCatchHost
         int _taken;
 
         /// <summary>
-        /// Starts the game; its output is kept and copied to echo. Each frame takes at least frameMilliseconds of
-        /// real time (the program runs in real time, 60 frames a second; tests at least 1 ms a frame).
+        /// Starts the game on Main or the scene named; its output is kept and copied to echo. Each frame takes at
+        /// least frameMilliseconds of real time (the program runs in real time, 60 frames a second; tests at least
+        /// 1 ms a frame).
         /// </summary>
-        public GameHost(TextWriter echo = null, double frameMilliseconds = 1)
+        public GameHost(TextWriter echo = null, double frameMilliseconds = 1, string firstScene = null)
         {
             _frameMilliseconds = frameMilliseconds;
             _capture = new Capture(echo);
@@ -64,8 +66,11 @@ namespace CritterCatchHost
             EngineHost.RegisterScene(0, SceneNames[0], MainScene.Build);
             for (int i = 1; i <= 5; i++) EngineHost.RegisterScene(i, SceneNames[i], level);
             EngineHost.RegisterScene(6, SceneNames[6], tutorial);
+            EngineHost.RegisterScene(7, SceneNames[7], () => SceneKit.Obj("LevelLoader", null, null, typeof(LoadingProgress)));
+            // AssetName is left unset: "", as Unity serializes an unset string.
+            EngineHost.RegisterScene(8, SceneNames[8], () => SceneKit.Obj("BundleLoader", null, null, typeof(LoadAssetBundles)));
             MainScene.RegisterResources();
-            EngineHost.LoadFirstScene();
+            EngineHost.LoadFirstScene(firstScene);
             Frame();
         }
 
@@ -125,7 +130,7 @@ namespace CritterCatchHost
                     case "quit":
                         EngineHost.Quit();
                         return;
-                    case "click": Click(rest); break;
+                    case "click": Click(Word(args, 0), args.Length > 1 ? (int) Number(args[1]) : 1); break;
                     case "call": Call(Word(args, 0), args.Length > 1 ? rest.Substring(args[0].Length).Trim() : null); break;
                     case "drag": Drag(new Vector2(Number(Word(args, 0)), Number(Word(args, 1)))); break;
                     case "release": Release(); break;
@@ -167,9 +172,12 @@ namespace CritterCatchHost
 
         // ---- input ----
 
-        void Click(string name)
+        /// <summary>Presses the Button on the n-th active object of that name.</summary>
+        void Click(string name, int n)
         {
-            Button button = Control<Button>(name);
+            Button button = EngineHost.Objects.Where(go => go.name == name && go.activeInHierarchy && go.GetComponent<Button>() != null)
+                .Select(go => go.GetComponent<Button>()).Skip(n - 1).FirstOrDefault();
+            if (button == null) throw new HostError("no active Button " + n + " named " + name);
             if (!button.interactable) throw new HostError(name + " is not interactable");
             button.OnPointerClick(new PointerEventData());
         }

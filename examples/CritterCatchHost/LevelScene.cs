@@ -38,6 +38,7 @@ namespace CritterCatchHost
             Message(canvas);
             ForceUsername(canvas);
             Leaderboard(canvas);
+            BackKey(canvas);
 
             Player(PlayerStart);
             Own<Goal>();
@@ -122,6 +123,16 @@ namespace CritterCatchHost
             Label("qualitySeconds", confirm.transform);
             Button("Button_QualityConfirm", confirm.transform);
             Button("Button_QualityCancel", confirm.transform);
+        }
+
+        /// <summary>The back key's handler and the quit question it asks over a round (Main asks ConfirmQuitGame).</summary>
+        internal static void BackKey(Transform canvas)
+        {
+            GameObject panel = Panel("ConfirmQuit", canvas);
+            Label("QuitText", panel.transform, "Quit to the menu?");
+            Button("QuitYes", panel.transform, () => ButtonManager.Instance.Quit());
+            Button("QuitNo", panel.transform, Show(panel, false)).onClick.AddListener(() => ButtonManager.Instance.Close());
+            Own<AndroidBackButton>();
         }
 
         /// <summary>Child 0 the message box with its text at child 0.</summary>
@@ -301,8 +312,8 @@ namespace CritterCatchHost
         }
 
         /// <summary>
-        /// The results board GameManager fills (and opens) when a round ended and the level is played again,
-        /// and the loading panel the board's fetch shows.
+        /// The results board GameManager fills (and opens) when a round ended and the level is played again, its
+        /// dropdowns wired as the menu's, and the loading panel the board's fetch shows.
         /// </summary>
         static void Leaderboard(Transform canvas)
         {
@@ -313,10 +324,7 @@ namespace CritterCatchHost
             foreach (string column in new[] { "Rank", "Username", "Score" }) Text(column, row);
             Ui("Content", Ui("ScrollView", box).transform);
             Text("TotalCount", p);
-            Label("FilterText", Dropdown("Filter", p, "Filter", "Month", "Week", "Day", "All").transform, "Month");
-            Label("MapText", Dropdown("Map", p, "Map", "Map 1", "Map 2", "Map 3", "Map 4").transform, "Map");
-            Label("DifficultyText", Dropdown("Difficulty", p, "Difficulty", "Novice", "Easy", "Normal", "Hard", "Very Hard",
-                "Master", "Insane").transform, "Difficulty");
+            MainScene.BoardDropdowns(p, panel.AddComponent<SpellbookCloudButtons>());
             Button("Button_CloseLeaderboard", p, Show(panel, false));
             Label("LoadingText", Panel("Loading", canvas).transform, "Loading...");
         }
@@ -396,14 +404,14 @@ namespace CritterCatchHost
             cageButton.CritterFolder = critters;
         }
 
-        /// <summary>A button whose sibling critters, held up, fall when the player stands on it.</summary>
+        /// <summary>A button whose sibling critters (animals of the level's list), held up, fall when the player stands on it.</summary>
         static void DropButton(Vector3 position)
         {
             GameObject group = Obj("CritterDrop");
             group.transform.position = position;
             for (int i = 0; i < 3; i++)
             {
-                GameObject critter = Critter(Obj("DropCritter" + (i + 1), group.transform));
+                GameObject critter = Critter(Obj(Critters[i], group.transform));
                 critter.transform.localPosition = new Vector3(3 * i - 3, 0, 5);
                 critter.GetComponent<Rigidbody>().useGravity = false;
             }

@@ -179,6 +179,15 @@ namespace CritterCatchHost
             Row(Ui("PlayerRow", Ui("Player_Position", box).transform).transform, "Rank", "Username", "Score");
             Ui("Content", Ui("ScrollView", box).transform);
             Text("TotalCount", p);
+            BoardDropdowns(p, buttons);
+            Button("Button_AllMyScores", p, buttons.DisplayAllMyScores);
+            Button("Button_CloseLeaderboard", p, Show(panel, false));
+            return buttons;
+        }
+
+        /// <summary>A leaderboard's filter, map and difficulty dropdowns, each calling its handler when it changes.</summary>
+        internal static void BoardDropdowns(Transform p, SpellbookCloudButtons buttons)
+        {
             Dropdown filter = Dropdown("Filter", p, "Filter", "Month", "Week", "Day", "All");
             Label("FilterText", filter.transform, "Month");
             filter.onValueChanged.AddListener(_ => buttons.Leaderboard_Filter_Dropdown(filter));
@@ -189,17 +198,19 @@ namespace CritterCatchHost
                 "Very Hard", "Master", "Insane");
             Label("DifficultyText", difficulty.transform, "Difficulty");
             difficulty.onValueChanged.AddListener(_ => buttons.Leaderboard_Difficulty_Dropdown(difficulty));
-            Button("Button_AllMyScores", p, buttons.DisplayAllMyScores);
-            Button("Button_CloseLeaderboard", p, Show(panel, false));
-            return buttons;
         }
 
-        /// <summary>The leaderboard rows that SpellbookCloudDisplay loads from Resources.</summary>
+        /// <summary>
+        /// The leaderboard rows that SpellbookCloudDisplay loads from Resources; a tapped player row shows that
+        /// player's scores.
+        /// </summary>
         public static void RegisterResources()
         {
             GameObject player = EngineHost.Prefab("leaderboard_player");
             Row(player.transform, "Rank", "Username", "Score");
-            player.AddComponent<Button>();
+            var rowButtons = player.AddComponent<SpellbookCloudButtons>();
+            Button row = player.AddComponent<Button>();
+            row.onClick.AddListener(() => rowButtons.DisplayAllScores(row));
             EngineHost.RegisterResource("Prefab/leaderboard_player", player);
             GameObject individual = EngineHost.Prefab("leaderboard_individual");
             Row(individual.transform, "Map", "Difficulty", "Score", "Rank");

@@ -33,6 +33,11 @@ namespace CritterCatchHost
             Label("WinText", win.transform, "Tutorial complete!");
             LevelScene.Options(canvas);
             LevelScene.Message(canvas);
+            // The panels the back key looks up besides its own: the loading cover, the inventory and lose panels.
+            Label("LoadingText", Panel("Loading", canvas).transform, "Loading...");
+            Panel("Inventory", canvas);
+            Panel("LosePanel", canvas);
+            LevelScene.BackKey(canvas);
 
             GameObject controller = Obj("GameController", null, null, typeof(GameManager));
             var ui = controller.AddComponent<UIManager>();

@@ -13,6 +13,7 @@ namespace UnityEngine
     /// class. Clones a GameObject with its children and components as Unity does: a script's public and
     /// [SerializeField] fields are copied (an engine component's fields all), references to objects inside
     /// the cloned hierarchy point at their copies, lists, arrays and [Serializable] classes are copied deep.
+    /// A listener (a call wired in the inspector) gets its target and the objects it was given remapped too.
     /// Awake and OnEnable run on the clone after everything is copied.
     /// </summary>
     internal static class Cloner
@@ -146,7 +147,22 @@ namespace UnityEngine
                     }
                 return n;
             }
+            if (engine && value is Delegate d && d.Target != null) return Delegate.CreateDelegate(t, Target(d.Target, map), d.Method);
             return engine ? value : Skip;
+        }
+
+        /// <summary>A listener's target: an object of the hierarchy, or a lambda's captures, pointed at the copies.</summary>
+        static object Target(object target, Dictionary<Object, Object> map)
+        {
+            if (target is Object o) return map.TryGetValue(o, out Object copy) ? copy : o;
+            if (!target.GetType().IsDefined(typeof(CompilerGeneratedAttribute))) return target;
+            object n = RuntimeHelpers.GetUninitializedObject(target.GetType());
+            foreach (FieldInfo f in target.GetType().GetFields(Fields))
+            {
+                object v = f.GetValue(target);
+                f.SetValue(n, v == null ? null : Target(v, map));
+            }
+            return n;
         }
     }
 }

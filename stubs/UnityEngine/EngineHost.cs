@@ -10,7 +10,7 @@ namespace UnityEngine
     /// <list type="bullet">
     /// <item><see cref="RegisterScene"/>: a scene's builder by build index and name; the builder creates the
     /// scene's objects and components (Awake/OnEnable run after it returns, in creation order).</item>
-    /// <item><see cref="LoadFirstScene"/>: loads the scene of index 0 at once.</item>
+    /// <item><see cref="LoadFirstScene"/>: loads the scene of index 0 (or the one named) at once.</item>
     /// <item><see cref="Frame"/>: runs one frame with the given keys held (GetKeyDown is true for keys not
     /// held in the frame before).</item>
     /// <item><see cref="Run"/>: runs frames for that many seconds of unscaled game time, no keys held.</item>
@@ -36,7 +36,10 @@ namespace UnityEngine
             Engine.scenes.Add(new Engine.Scene { index = index, name = name, build = build });
         }
 
-        public static void LoadFirstScene() { Engine.LoadNow(Engine.FindScene(0)); }
+        public static void LoadFirstScene(string name = null)
+        {
+            Engine.LoadNow((name == null ? Engine.FindScene(0) : Engine.FindScene(name)) ?? throw new ArgumentException("no scene " + name));
+        }
 
         public static void Frame(params KeyCode[] held)
         {

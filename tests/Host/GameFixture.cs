@@ -85,13 +85,14 @@ namespace Tests.Host
 
         public string SavePath => Path.Combine(DataPath, SaveManager.SaveFile);
 
-        public GameHost Start(bool online = true)
+        /// <summary>Starts the game on Main (and waits for its start-up load), or on the scene named.</summary>
+        public GameHost Start(bool online = true, string scene = null)
         {
             Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
             Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", Id);
             Environment.SetEnvironmentVariable("HOST_MAP", online ? _cloud.HostMap : null);
-            Host = new GameHost();
-            Assert.True(Host.RunUntil(() => LoadManager.IsDoneLoading), "the start-up load ends");
+            Host = new GameHost(null, 1, scene);
+            if (scene == null) Assert.True(Host.RunUntil(() => LoadManager.IsDoneLoading), "the start-up load ends");
             StartOutput = Host.TakeOutput();
             return Host;
         }

@@ -73,7 +73,7 @@ namespace Tests.Host
             _device.Do("wait 2.1");
             Assert.False(Device.Active("CageWall1"));
             _device.Do("goto SpawnButton", "wait 2.1");
-            GameObject held = GameHost.Find("DropCritter1");
+            GameObject held = GameHost.Find("cat");
             Assert.Equal((null, true), (held.transform.parent, held.GetComponent<Rigidbody>().useGravity));
         }
 
@@ -220,9 +220,13 @@ namespace Tests.Host
             _device.Until(() => Device.Active("ForceUsername"), "a name is asked");
             _device.Do("type ForceUsernameInput Poster1", "click ForceUsernameSubmit");
             _device.Until(() => Device.Active("HighScore") && Device.Text("HighScore") == "High score submitted!", "the score is posted");
-            _device.Do("click Button_MainMenu");
+            // Played again, the level shows the round's board; its dropdowns relabel it and load another board.
+            _device.Do("click Button_PlayAgain");
             _device.Until(() => Device.Active("Leaderboard") && Rows().Any(r => r[1] == "Poster1" && r[2] == score.ToString()),
                 "the board shows the score");
+            Assert.Equal(("Map 1", "Easy"), (Device.Text("MapText"), Device.Text("DifficultyText")));
+            _device.Do("pick Map 2");
+            _device.Until(() => Device.Text("MapText") == "Map 2" && Rows().Single()[1] == "No leaders yet!", "map 2's board shows");
         }
 
         [Fact]
@@ -289,23 +293,22 @@ namespace Tests.Host
         [Fact]
         public void G32_LoadingProgressAndTheBundleLoadLevel001()
         {
-            Start();
-            var progress = new GameObject("LevelLoader").AddComponent<LoadingProgress>();
-            _device.Do("wait 0.02");
+            _device.Start(true, "LevelLoader");
+            var progress = UnityEngine.Object.FindObjectOfType<LoadingProgress>();
+            _device.Do("wait 0.01");
             Assert.Equal(90f, progress.asyncP, 3);
             _device.Until(() => Application.loadedLevelName == "Level_001", "LoadingProgress loads Level_001");
 
             // The bundle's address is a Windows path, which here names a file in the working folder.
             string bundle = "C:\\Users\\DevUser\\Documents\\Development\\Studio\\CritterCatch\\Assets\\AssetBundles\\level1";
-            new GameObject("Bundles").AddComponent<LoadAssetBundles>();
+            _device.Start(true, "BundleLoader");
             _device.Until(() => _device.Host.Output.Contains("WWW download had an error"), "a missing bundle fails");
+            Assert.Equal("BundleLoader", Application.loadedLevelName);
             File.WriteAllBytes(bundle, new byte[] { 1 });
             try
             {
-                _device.Do("wait 0.1");
-                GameHost.Find("Player").name = "OldPlayer";
-                new GameObject("Bundles").AddComponent<LoadAssetBundles>();
-                _device.Until(() => GameHost.Find("OldPlayer") == null && Application.loadedLevelName == "Level_001", "the bundle loads the level");
+                _device.Start(true, "BundleLoader");
+                _device.Until(() => Application.loadedLevelName == "Level_001", "the bundle loads the level");
             }
             finally
             {
@@ -334,6 +337,24 @@ namespace Tests.Host
         }
 
         // ---- the rules ----
+
+        /// <summary>
+        /// The back key in a round (G24): with no panel open it asks to quit to the menu and stops the clock; back
+        /// again or no closes the question and resumes; yes goes to the menu.
+        /// </summary>
+        [Fact]
+        public void BackKeyInARound_AsksToQuitAndStopsTheClock_BackOrNoResumes_YesGoesToTheMenu()
+        {
+            Enter();
+            _device.Do("key Escape");
+            Assert.Equal(("panels: ConfirmQuit\n", 0f), (_device.Do("panels"), Time.timeScale));
+            _device.Do("key Escape");
+            Assert.Equal(("panels: none\n", 1f), (_device.Do("panels"), Time.timeScale));
+            _device.Do("key Escape", "click QuitNo");
+            Assert.Equal(("panels: none\n", 1f), (_device.Do("panels"), Time.timeScale));
+            _device.Do("key Escape", "click QuitYes");
+            _device.Until(() => Application.loadedLevelName == "Main", "the menu loads");
+        }
 
         /// <summary>
         /// Score = 10 per heart + 2 per critter in a goal + coins. Stars: above difficulty 10, three need

@@ -260,9 +260,9 @@ namespace Tests.Host
             Assert.Equal("Me", Device.Text("PlayerName"));
             Assert.Contains("Map \"Map 1\"\n          Difficulty \"Easy\"\n          Score \"60\"\n          Rank \"#2\"", _device.Do("show GetAllScores"));
 
-            _device.Do("click Button_CloseAllScores", "call SpellbookCloudButtons.DisplayAllScores leaderboard_player(Clone)");
-            _device.Until(() => Device.Active("GetAllScores") && Device.Text("PlayerName") == "Bob", "Bob's scores show");
-            Assert.Contains("Score \"80\"", _device.Do("show GetAllScores"));
+            _device.Do("click Button_CloseAllScores", "click leaderboard_player(Clone) 3");
+            _device.Until(() => Device.Active("GetAllScores") && Device.Text("PlayerName") == "Alice", "the third row's scores show");
+            Assert.Contains("Score \"50\"", _device.Do("show GetAllScores"));
 
             _device.Do("click Button_CloseAllScores", "pick Filter 3");
             _device.Until(() => Device.Text("FilterText") == "Day" && !Device.Active("Loading"), "the day's board shows");
@@ -324,6 +324,12 @@ namespace Tests.Host
             string[] notes = { "SteelDrumsC", "SteelDrumsD", "SteelDrumsE", "SteelDrumsF" };
             for (int i = 0; i < notes.Length; i++)
                 Assert.Contains("[audio] " + notes[i], _device.Do("click Button_DifficultySelect" + i));
+
+            // In a round: the critters the drop button lets fall are animals with their own sounds.
+            _device.Do("click Play");
+            _device.Until(() => Application.loadedLevelName == "Level_001", "Level_001 loads");
+            _device.Do("goto SpawnButton", "wait 2.1", "goto cat");
+            Assert.Contains("[audio] Cat Pickup", _device.Do("key Space"));
         }
 
         [Fact]
