@@ -175,19 +175,17 @@ namespace CritterCatchHost
         /// <summary>Presses the Button on the n-th active object of that name.</summary>
         void Click(string name, int n)
         {
-            Button button = EngineHost.Objects.Where(go => go.name == name && go.activeInHierarchy && go.GetComponent<Button>() != null)
-                .Select(go => go.GetComponent<Button>()).Skip(n - 1).FirstOrDefault();
-            if (button == null) throw new HostError("no active Button " + n + " named " + name);
+            Button button = Control<Button>(name, n);
             if (!button.interactable) throw new HostError(name + " is not interactable");
             button.OnPointerClick(new PointerEventData());
         }
 
-        /// <summary>The control of that kind on the active object of that name.</summary>
-        static T Control<T>(string name) where T : Component
+        /// <summary>The control of that kind on the n-th active object of that name that has one.</summary>
+        static T Control<T>(string name, int n = 1) where T : Component
         {
             T control = EngineHost.Objects.Where(go => go.name == name && go.activeInHierarchy)
-                .Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);
-            if (control == null) throw new HostError("no active " + typeof(T).Name + " named " + name);
+                .Select(go => go.GetComponent<T>()).Where(c => c != null).Skip(n - 1).FirstOrDefault();
+            if (control == null) throw new HostError("no active " + typeof(T).Name + (n > 1 ? " " + n : "") + " named " + name);
             return control;
         }
 
