@@ -5,7 +5,7 @@ namespace NUtility.Shared {
     public const string LogTimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
     public const string ClockTimeFormat = "H:mm:ss";
     public const string DisplayTimeFormat = "MM/dd/yy hh:mm:ss tt";
-    public const string FileNameTimeFormat = "yyyyMMddHmmss";
+    public const string FileNameTimeFormat = "yyyyMMddHHmmss";
 
     public static string Now { get { return DateTime.Now.ToString(LogTimeFormat); } }
 

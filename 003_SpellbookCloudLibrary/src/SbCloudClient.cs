@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using NUtility.Shared;
 using NUtility.Shared.Logging;
 using NUtility.Shared.Network;
@@ -21,7 +22,7 @@ namespace Spellbook.Cloud.Library
         private TcpConnector _connector;
         private SbCloudClientSession _session;
         private SbCloudRequestInit _init;
-        private int _lastHash = 0;
+        private readonly Dictionary<int, int> _lastHashes = new Dictionary<int, int>();
 
         public bool IsConnecting
         {
@@ -73,9 +74,7 @@ namespace Spellbook.Cloud.Library
 
         private int GetNextRequestId()
         {
-            int id;
-            lock (_netLock) { id = _requestIdInc++; }
-            return id;
+            return Interlocked.Increment(ref _requestIdInc) - 1;
         }
 
         private void Reset()
@@ -157,6 +156,10 @@ namespace Spellbook.Cloud.Library
             _logger.I(this, "Connected", "Connected to " + socket.RemoteEndPoint);
             lock (_netLock)
             {
+                // A Disconnect while connecting has cleared _init; the socket is refused and closed.
+                if (_init == null)
+                    return false;
+
                 _session = new SbCloudClientSession(_logger, socket, this);
                 _isConnecting = false;
 
@@ -185,6 +188,8 @@ namespace Spellbook.Cloud.Library
                 SbCloudRequest request;
                 if (_requestsById.TryGetValue(result.RequestId, out request))
                 {
+                    _requestsById.Remove(result.RequestId);
+
                     SbCloudResultFailed fail = result as SbCloudResultFailed;
                     if (fail != null)
                     {
@@ -200,6 +205,10 @@ namespace Spellbook.Cloud.Library
                     SbCloudResultGotBlob blob = result as SbCloudResultGotBlob;
                     if (blob != null && blob.Blob != null && blob.Blob.Data != null)
                         blob.Blob.Data = _compression.Decompress(blob.Blob.Data);
+
+                    SbCloudRequestSetBlob setBlob = request as SbCloudRequestSetBlob;
+                    if (setBlob != null)
+                        _lastHashes[setBlob.BlobIndex] = Arrays.ComputeHash(setBlob.Blob);
 
                     request.SetErrorMessage(null);
                     request.SetResult(result);
@@ -341,7 +350,8 @@ namespace Spellbook.Cloud.Library
             SbCloudRequestScoreByPlayer request;
             lock (_netLock)
             {
-                if (!IsInitialized)
+                // MyPlayer is known only once the server has answered the init request.
+                if (!IsInitialized || _init.MyPlayer == null)
                     throw new Exception("Spellbook Cloud is not initialized!");
 
                 request = GetScore(scoreName, _init.MyPlayer);
@@ -393,9 +403,10 @@ namespace Spellbook.Cloud.Library
 
                 request = new SbCloudRequestSetBlob(GetNextRequestId(), _gameName, _init.CloudKey, blobIndex, blob, _init.Secret);
 
-                if (currentHash != _lastHash)
+                // Only a blob the server took for this index counts as the last one sent.
+                int lastHash;
+                if (!_lastHashes.TryGetValue(blobIndex, out lastHash) || currentHash != lastHash)
                 {
-                    _lastHash = currentHash;
                     Send(request);
                 }
                 else

@@ -93,6 +93,8 @@ namespace Spellbook.Transport.Client
 
 				if (success)
 				{
+					// Ends the connect, so a refused one throws here and is reported as a failure.
+					socket.EndConnect(result);
 					StartReceive();
 					// If the connect used the whole budget the remainder is zero or negative and
 					// the handshake wait is skipped, so the attempt is reported as failed.

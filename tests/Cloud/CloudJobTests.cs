@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using cloudserver::Spellbook.Cloud.Server;
 using NUtility.Shared.Logging;
@@ -117,6 +118,21 @@ namespace Tests.Cloud
             Assert.Equal("2 Alice 10", Row(Ok(alice.GetScore(Kills)).Result.Score));
             Assert.Equal("1 Bob 20", Row(Ok(alice.GetScore(Kills, bob.MyPlayer)).Result.Score));
             Assert.Equal("1 Bob 20", Row(Ok(alice.GetScore(Kills, "key-b")).Result.Score));
+
+            // Connected to a server that has not answered the init yet: no player to ask for.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                SbCloudClient early = NewClient();
+                early.Init(IPAddress.Loopback, ((IPEndPoint)silent.LocalEndpoint).Port, "key-c", "Carol", "Carol-secret");
+                Assert.True(SpinWait.SpinUntil(() => early.IsInitialized, 5000));
+                Assert.Throws<Exception>(() => early.GetScore(Kills));
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]
@@ -177,6 +193,12 @@ namespace Tests.Cloud
             Assert.Equal(id, fetch.Result.Blob.LastId);
             Assert.Equal(save, fetch.Result.Blob.Data);
             Assert.Equal(SbCloudRequestStatus.Failed, Wait(alice.TryGetBlob(0, id)).Status);
+
+            // The same bytes to another index, and bytes whose earlier set failed, are sent.
+            Ok(alice.SetBlob(1, save));
+            byte[] other = { 1, 2, 3 };
+            Assert.Equal(SbCloudRequestStatus.Error, alice.SetBlob(-1, other).Status);
+            Ok(alice.SetBlob(0, other));
         }
 
         [Fact]

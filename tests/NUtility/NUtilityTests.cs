@@ -54,7 +54,7 @@ namespace Tests.NUtility {
       var local = utc.ToLocalTime();
       var display = TimeHelper.GetDisplayTime(utc.Ticks);
       Assert.Equal(utc, DateTime.ParseExact(display, TimeHelper.DisplayTimeFormat, CultureInfo.CurrentCulture).ToUniversalTime());
-      Assert.Equal(local.ToString("yyyyMMdd") + local.Hour + local.ToString("mmss"), TimeHelper.GetFileNameTime(utc.Ticks));
+      Assert.Equal(local.ToString("yyyyMMddHHmmss"), TimeHelper.GetFileNameTime(utc.Ticks));
       var now = DateTime.ParseExact(TimeHelper.Now, TimeHelper.LogTimeFormat, CultureInfo.CurrentCulture);
       Assert.True(Math.Abs((DateTime.Now - now).TotalSeconds) < 5);
     }
