@@ -75,6 +75,12 @@ public class AndroidBackButton : UnitySingleton<AndroidBackButton>
                 }
 
 	            var myPanel = myOpenPanels.First();
+                // Message and ForceUsername cannot be dismissed with back, here either.
+                if (myPanel.Value.name == "Message" || myPanel.Value.name == "ForceUsername")
+                {
+                    return;
+                }
+
                 myPanel.Value.SetActive(false);
 	            Time.timeScale = 1;
             }

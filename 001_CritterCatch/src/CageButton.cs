@@ -61,13 +61,13 @@ public class CageButton : MonoBehaviour
         }
     }
 
-    private IEnumerable returnToPosition()
+    private IEnumerator returnToPosition()
     {
         while (transform.position != _position)
         {
             transform.position = Vector3.MoveTowards(transform.position, _position, .1f);
+            yield return null;
         }
-        return null;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
+using System.Security.Cryptography;
 using NUtility.Shared.Network;
 using NUtility.Shared.RNG;
 using Spellbook.Cloud.Library;
@@ -203,19 +204,37 @@ public class ExampleSpellbookCloudManager : MonoBehaviour
 
         var logger = new NUtility.Shared.Logging.SpellbookNullLogger();
         IPAddress serverIp = null;
-        DnsResolver.Resolve(logger, "cloud.gameservice.example", true, (address, ipAddress) => serverIp = ipAddress);
-        // Ends only once the DNS callback has supplied a non-null address.
-        while (serverIp == null)
+        bool resolved = false;
+        DnsResolver.Resolve(logger, "cloud.gameservice.example", true, (address, ipAddress) => { serverIp = ipAddress; resolved = true; });
+        // Ends once the DNS callback has answered; a name it can't resolve ends the connect.
+        while (!resolved)
         {
             yield return null;
+        }
+        if (serverIp == null)
+        {
+            Debug.Log("Connection Failed: cloud.gameservice.example not resolved");
+            yield break;
         }
 
         string myCloudKey = SystemInfo.deviceUniqueIdentifier;
         string myPlayerName = "TestGai";
-        // Substring throws if the device identifier is shorter than 5 characters.
-        string mySecret = myCloudKey.Substring(0, 5) + "_secret";
+        // A random secret made once and kept on the device, so the public cloud key does not give it away.
+        string mySecret = PlayerPrefs.GetString("ExampleCloudSecret");
+        if (string.IsNullOrEmpty(mySecret))
+        {
+            byte[] secretBytes = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(secretBytes);
+            }
+            mySecret = System.Convert.ToBase64String(secretBytes);
+            PlayerPrefs.SetString("ExampleCloudSecret", mySecret);
+        }
 
         var compression = new UnityGZipCompression();
+        // An earlier client that failed to connect is let go before a new one is made.
+        Disconnect();
         _client = new SbCloudClient(compression, "Example Game", logger);
         SbCloudRequestInit init = _client.Init(serverIp, 26393, myCloudKey, myPlayerName, mySecret);
         while (init.Status == SbCloudRequestStatus.Pending)

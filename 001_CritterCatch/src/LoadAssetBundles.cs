@@ -23,8 +23,9 @@ public class LoadAssetBundles : MonoBehaviour
         // Clear the cache
         Caching.CleanCache();
 
-        // Get Bundle Asset From Server, If UpToDate Load From Cache
-        BundleUrl = "file:///C:\\Users\\DevUser\\Documents\\Development\\Studio\\CritterCatch\\Assets\\AssetBundles\\level1";
+        // Get Bundle Asset From Server, If UpToDate Load From Cache; the developer's copy when no URL is set
+        if (string.IsNullOrEmpty(BundleUrl))
+            BundleUrl = "file:///C:\\Users\\DevUser\\Documents\\Development\\Studio\\CritterCatch\\Assets\\AssetBundles\\level1";
 
         // SkipLoad turns the whole download off.
         if (!SkipLoad)

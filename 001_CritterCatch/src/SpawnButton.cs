@@ -73,14 +73,13 @@ public class SpawnButton : MonoBehaviour
     }
 
     // Return button to original position
-    private IEnumerable returnToPosition()
+    private IEnumerator returnToPosition()
     {
         while (transform.position != _position)
         {
                 transform.position = Vector3.MoveTowards(transform.position, _position, 0.1f);
-            
+                yield return null;
         }
-        return null;
     }
 
     /// <summary>

@@ -82,6 +82,8 @@ public class SpellbookCloudButtons : MonoBehaviour, ISbCloudButtons
         }
 
         PanelManager.Instance.PanelsDictionary["Leaderboard"].transform.FindChild("Filter").FindChild("FilterText").GetComponent<TextMeshProUGUI>().text = "Month";
+        // Kept with the label, so a later map or difficulty change loads the same span.
+        _filterSelected = CloudTimeFilter.Month;
 
         UnitySingleton<SpellbookCloudDisplay>.Instance.DisplayClientScoreAndLeaderboard(leaderboard, 0, count, CloudTimeFilter.Month);
     }

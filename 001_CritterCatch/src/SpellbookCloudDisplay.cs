@@ -221,7 +221,7 @@ public class SpellbookCloudDisplay : UnitySingleton<SpellbookCloudDisplay>, ISbC
                 }
             }));
 
-        // With no leaderboards, the panel is not opened and the loading panel is not stopped.
+        // With no leaderboards, the panel is not opened; the loading panel is stopped either way.
         if (leaderboardNames != null && leaderboardNames.Length > 0)
         {
             playerName.text = playerScores[0].Player.Name;
@@ -263,9 +263,9 @@ public class SpellbookCloudDisplay : UnitySingleton<SpellbookCloudDisplay>, ISbC
             }
 
             getAllScoresPanel.SetActive(true);
-
-            LoadingDisplay.Instance.StopLoadingPanel();
         }
+
+        LoadingDisplay.Instance.StopLoadingPanel();
     }
 
     /// <summary>
@@ -352,9 +352,9 @@ public class SpellbookCloudDisplay : UnitySingleton<SpellbookCloudDisplay>, ISbC
             }
 
             getAllScoresPanel.SetActive(true);
-
-            LoadingDisplay.Instance.StopLoadingPanel();
         }
+
+        LoadingDisplay.Instance.StopLoadingPanel();
     }
     #endregion
 

@@ -23,7 +23,7 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
     private SbCloudClient _client;
     /// <summary>
     /// Guards TryConnect against overlapping runs; every exit path that follows the set must clear
-    /// it, or later callers return at once without connecting.
+    /// it, or later callers wait forever.
     /// </summary>
     private bool _tryConnectRunning;
     private bool _isConnectedToInternet;
@@ -263,11 +263,10 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
     IEnumerator TryConnect()
     {
-        // A second caller returns at once without waiting, so it may see a client that is still
-        // connecting or null and give up.
-        if (_tryConnectRunning)
+        // A second caller waits for the first one's connect to end, then finds its client.
+        while (_tryConnectRunning)
         {
-            yield break;
+            yield return null;
         }
 
         _tryConnectRunning = true;
@@ -310,16 +309,23 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SpellbookNullLogger logger = new SpellbookNullLogger();
         IPAddress serverIp = null;
+        bool resolved = false;
         DnsResolver.Resolve(null, "cloud.spellbook.com", true, delegate (string address, IPAddress ipAddress)
         {
             serverIp = ipAddress;
+            resolved = true;
         });
 
-        // Spins per frame until DNS answers; if the callback never gives an address this waits
-        // forever and the running flag stays set.
-        while (serverIp == null)
+        // Spins per frame until DNS answers; a name it can't resolve ends the connect.
+        while (!resolved)
         {
             yield return null;
+        }
+
+        if (serverIp == null)
+        {
+            _tryConnectRunning = false;
+            yield break;
         }
 
         string deviceId = SystemInfo.deviceUniqueIdentifier;
@@ -344,14 +350,15 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
 
         SbCloudRequestInit init = _client.Init(serverIp, 26393, myCloudKey, playerName, "CLOUD_SECRET_PLACEHOLDER");
 
-        while (init.Status == SbCloudRequestStatus.Pending)
+        // A Disconnect meanwhile (a pause) clears the client and leaves the init unanswered.
+        while (_client != null && init.Status == SbCloudRequestStatus.Pending)
         {
             yield return null;
         }
 
         // A failed or half-finished init leaves the client null, which every caller treats as
         // offline.
-        if (!_client.IsConnected || init.Status != SbCloudRequestStatus.Success)
+        if (_client == null || !_client.IsConnected || init.Status != SbCloudRequestStatus.Success)
         {
             _client = null;
         }
@@ -541,9 +548,8 @@ public class SpellbookCloudManager : UnitySingleton<SpellbookCloudManager>
             yield break;
         }
 
-        // Stays 0 when no score could be read, so with lower-is-better any positive score is
-        // treated as worse and dropped.
-        int previousScore = 0;
+        // Stays null when no score could be read, so a first score is always submitted.
+        int? previousScore = null;
 
         yield return StartCoroutine(
             GetScore(

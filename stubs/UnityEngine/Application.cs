@@ -45,9 +45,16 @@ namespace UnityEngine
         public static void Quit() { Engine.Quit(); }
     }
 
-    /// <summary>Frames of 1/60 s; time and deltaTime scaled by timeScale, the unscaled ones not.</summary>
+    /// <summary>
+    /// Frames of 1/60 s; time and deltaTime scaled by timeScale, the unscaled ones not. A frame runs as many physics
+    /// steps (FixedUpdate) as fit the scaled time since the last one: one at the fixedDeltaTime of 1/60 s, none while
+    /// paused, and at Unity's default of 0.02 s none in every sixth frame.
+    /// </summary>
     public static class Time
     {
+        public static float fixedDeltaTime { get; set; } = 1f / 60f;
+        internal static float sinceFixedStep;
+
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
@@ -64,8 +71,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0;
+            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = sinceFixedStep = 0;
             timeScale = 1;
+            fixedDeltaTime = 1f / 60f;
         }
     }
 

@@ -348,7 +348,7 @@ namespace UnityEngine
             frameCount++;
             Time.Advance(1f / 60f);
             RunStarts();
-            if (Time.timeScale > 0)
+            for (Time.sinceFixedStep += Time.deltaTime; Time.sinceFixedStep >= Time.fixedDeltaTime - 1e-6f; Time.sinceFixedStep -= Time.fixedDeltaTime)
             {
                 Broadcast("FixedUpdate");
                 Physics.Step();

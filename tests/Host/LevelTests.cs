@@ -75,6 +75,12 @@ namespace Tests.Host
             _device.Do("goto SpawnButton", "wait 2.1");
             GameObject held = GameHost.Find("cat");
             Assert.Equal((null, true), (held.transform.parent, held.GetComponent<Rigidbody>().useGravity));
+            // Stepped off, the button rises back over the next frames.
+            SpawnButton button = GameHost.Find("SpawnButton").GetComponent<SpawnButton>();
+            _device.Do("goto CritterSpot1");
+            Assert.True(button.transform.position.y < button._position.y);
+            _device.Do("wait 0.1");
+            Assert.Equal(button._position, button.transform.position);
         }
 
         [Fact]
@@ -220,6 +226,10 @@ namespace Tests.Host
             _device.Until(() => Device.Active("ForceUsername"), "a name is asked");
             _device.Do("type ForceUsernameInput Poster1", "click ForceUsernameSubmit");
             _device.Until(() => Device.Active("HighScore") && Device.Text("HighScore") == "High score submitted!", "the score is posted");
+            // On a board where lower is better, a first score is posted too.
+            Device.At("HighScore").GetComponent<TMPro.TextMeshProUGUI>().text = "";
+            SpellbookCloudManager.Instance.StartCoroutine(SpellbookCloudManager.Instance.SetScore("lower", score, 0, 1000, false));
+            _device.Until(() => Device.Text("HighScore") == "High score submitted!", "a first lower-is-better score is posted");
             // Played again, the level shows the round's board; its dropdowns relabel it and load another board.
             _device.Do("click Button_PlayAgain");
             _device.Until(() => Device.Active("Leaderboard") && Rows().Any(r => r[1] == "Poster1" && r[2] == score.ToString()),
@@ -235,7 +245,8 @@ namespace Tests.Host
             Enter(3, "Speed3", "Special_Time", "Stun3");
             float end = GameTimeManager.Instance.EndTime;
             string used = _device.Do("click EquippedConsumable0", "click EquippedConsumable1", "click EquippedConsumable2");
-            Assert.Contains("[audio] ConsumableSpeedAudio", used);
+            // Once, though the menu's ConsumableManager listened before this scene's.
+            Assert.Single(used.Split('\n'), line => line == "[audio] ConsumableSpeedAudio");
             Assert.Contains("[audio] ConsumableTimeAudio", used);
             Assert.Contains("[audio] ConsumableStunAudio", used);
             Assert.Equal(9f, PlayerBase.Instance.Speed, 3);
@@ -314,6 +325,15 @@ namespace Tests.Host
             {
                 File.Delete(bundle);
             }
+
+            // A bundle address set in the scene is the one loaded.
+            string own = Path.Combine(_device.DataPath, "level1");
+            File.WriteAllBytes(own, new byte[] { 1 });
+            EngineHost.RegisterScene(8, "BundleLoader",
+                () => SceneKit.Obj("BundleLoader", null, null, typeof(LoadAssetBundles)).GetComponent<LoadAssetBundles>().BundleUrl = "file://" + own);
+            Application.LoadLevel("BundleLoader");
+            _device.Until(() => Application.loadedLevelName == "BundleLoader", "the loader scene loads");
+            _device.Until(() => Application.loadedLevelName == "Level_001", "the scene's bundle loads the level");
         }
 
         [Fact]
@@ -334,6 +354,18 @@ namespace Tests.Host
             GameObject newHat = GameObject.FindWithTag("Hat");
             Assert.Equal("TopHat(Clone)", newHat.name);
             Assert.Equal("Head", newHat.transform.parent.name);
+            _device.Do("key V", "key C");
+            Assert.False(newHat);
+            Assert.Null(GameObject.FindWithTag("Hat").transform.parent);
+
+            // At Unity's physics step of 0.02 s every sixth frame has none; a press on any frame is taken.
+            Time.fixedDeltaTime = 0.02f;
+            for (int i = 0; i < 6; i++)
+            {
+                GameObject worn = GameObject.FindWithTag("Hat");
+                _device.Do("key V", "wait 0.066");
+                Assert.False(worn);
+            }
         }
 
         // ---- the rules ----
@@ -359,7 +391,8 @@ namespace Tests.Host
         /// <summary>
         /// Score = 10 per heart + 2 per critter in a goal + coins. Stars: above difficulty 10, three need
         /// (more than half in goals, 20 goals or a score over 60) and no hit; else two need 15 goals or a score
-        /// over 50 when hit, one more than 10 goals. At most 10, three need more than half, 15 goals or a
+        /// over 50, one more than 10 goals, and below those three thresholds a hit takes the two away; nothing in
+        /// goals or left is 0 %. At most 10, three need more than half, 15 goals or a
         /// score over 60; two 10 goals or a score over 50; one more than 7 goals; being hit does not count.
         /// </summary>
         [Fact]
@@ -375,12 +408,15 @@ namespace Tests.Host
                 (15, true, 5, 40, 3, 21, 61, 2),
                 (15, true, 11, 5, 0, 0, 22, 1),
                 (15, true, 6, 2, 1, 0, 22, 0),
-                (15, true, 16, 40, 0, 0, 32, 2),
-                (15, true, 5, 40, 2, 21, 51, 2),
+                (15, true, 16, 40, 0, 0, 32, 1),
+                (15, true, 5, 40, 2, 21, 51, 0),
                 (15, true, 11, 40, 0, 0, 22, 1),
                 (15, true, 10, 40, 0, 0, 20, 0),
-                (15, false, 11, 40, 3, 0, 52, 1),
+                (15, false, 16, 40, 0, 0, 32, 2),
+                (15, false, 11, 40, 3, 0, 52, 2),
+                (15, false, 11, 40, 0, 0, 22, 1),
                 (15, false, 10, 40, 3, 0, 50, 0),
+                (15, true, 0, 0, 0, 0, 0, 0),
                 (10, true, 15, 40, 0, 0, 30, 3),
                 (10, true, 3, 2, 0, 0, 6, 3),
                 (5, false, 5, 40, 3, 21, 61, 3),
@@ -401,6 +437,18 @@ namespace Tests.Host
                 Assert.Equal((row.score, row.stars), ((int) EndGameManager.Instance.Score, (int) EndGameManager.Instance.StarsEarned));
                 Assert.Equal(row.score, ObscuredPrefs.GetInt("PlayerCurrentScore"));
             }
+        }
+
+        [Fact]
+        public void ASaveWithNoInventoryGetsThreeOfEachItem()
+        {
+            SaveData save = MainMenuTests.Save();
+            save.InventoryData = null;
+            _device.WriteSave(save);
+            _device.Start();
+            Enter();
+            Assert.DoesNotContain("[exception]", _device.Host.TakeOutput());
+            Assert.Equal(3, GameDataManager.InventoryData["Special_Teleport"]);
         }
 
         [Theory]

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CritterCatch.Managers;
 using UnityEngine;
@@ -128,6 +130,12 @@ namespace Tests.Host
             _device.Until(() => Device.Active("Leaderboard") && !Device.Active("Loading"), "the leaderboard opens");
             _device.Do("pick Map 3");
             _device.Until(() => Device.Text("Content/leaderboard_player(Clone)/Username") == "No leaders yet!", "board 30 shows");
+            // No scores behind the empty board's row or my own: the loading panel closes, no time-out is shown.
+            _device.Do("click leaderboard_player(Clone)");
+            _device.Until(() => !Device.Active("Loading"), "the row's scores are looked up");
+            _device.Do("click Button_AllMyScores");
+            _device.Until(() => !Device.Active("Loading"), "my scores are looked up");
+            Assert.False(Device.Active("Message"));
             _device.Do("pick Difficulty 5");
             _device.Until(() => Device.Text("Content/leaderboard_player(Clone)/Username") == "Carol", "board 320 shows");
             Assert.Equal("Map 3", Device.Text("MapText"));
@@ -166,11 +174,60 @@ namespace Tests.Host
             Assert.Equal("Me", GameDataManager.SbCloudUsername);
         }
 
+        /// <summary>
+        /// A pause while the start-up load waits for the cloud's answer drops the connection (OnApplicationPause
+        /// calls Disconnect): the load ends on the local save, and a later save connects again.
+        /// </summary>
+        [Fact]
+        public void ADisconnectWhileConnectingEndsTheLoadAndALaterSaveConnectsAgain()
+        {
+            TcpListener silent = null;
+            for (int last = 50; silent == null; last++)
+            {
+                silent = new TcpListener(IPAddress.Parse("127.0.0." + last), 26393);
+                try
+                {
+                    silent.Start();
+                }
+                catch (SocketException) when (last < 70)
+                {
+                    silent = null;
+                }
+            }
+            try
+            {
+                _device.Start(true, "Main");
+                // A cloud that takes the connection and does not answer.
+                Environment.SetEnvironmentVariable("HOST_MAP", _cloud.HostMap.Replace("cloud.spellbook.com=" + CloudFixture.Address,
+                    "cloud.spellbook.com=" + ((IPEndPoint) silent.LocalEndpoint).Address));
+                _device.Until(() => silent.Pending(), "the init is sent");
+                _device.Do("call SpellbookCloudManager.Disconnect");
+                Environment.SetEnvironmentVariable("HOST_MAP", _cloud.HostMap);
+                _device.Until(() => LoadManager.IsDoneLoading, "the start-up load ends");
+                _device.Do("call ButtonPress.ShowUnityRewardAd");
+                _device.Until(() => GameDataManager.LastKnownSaveId != 0, "the save reaches the cloud slot");
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
         [Fact]
         public void FourAdsInSixHoursThenTheLimitMessage()
         {
             _device.Start();
-            for (int i = 0; i < 5; i++) _device.Do("call ButtonPress.ShowUnityRewardAd");
+            // On a device whose dates read day first, the stamp written in the invariant format still reads back.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                for (int i = 0; i < 5; i++) _device.Do("call ButtonPress.ShowUnityRewardAd");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal("400", Device.Text("Coins"));
             Assert.Equal("You have reached the limit of 4 ads every 6 hours, please use our other ways to buy/earn coins - 6 hours remaining.",
                 Device.Text("MessageText"));

@@ -438,6 +438,13 @@ namespace Tests.Host
                 Assert.Contains("[log] " + line + "\n", output);
             Assert.Contains(" - TestGai - Score: 1\n", output);
             Assert.DoesNotContain("Weird problem", output);
+
+            // A later start connects as the same player again.
+            _device.Do("quit");
+            _device.Start();
+            _device.Do("call ExampleSpellbookCloudManager.Begin");
+            _device.Until(() => _device.Host.Output.Contains("Get scoreboard success!"), "the second pass ends");
+            Assert.Contains("[log] Connection Success!\n", _device.Host.Output);
         }
 
         [Fact]

@@ -72,6 +72,8 @@ namespace CritterCatch.AI
 
             AI.updatePosition = EnableMovement;
             AI.updateRotation = EnableRotation;
+            // A pooled enemy put away during its pause after a hit walks again when reused.
+            AI.enabled = true;
 
             // The guard post is wherever the object stands when enabled, so position it before
             // activating.
@@ -117,9 +119,8 @@ namespace CritterCatch.AI
             {
                 if (Target != null && AI.enabled)
                 {
-                    // Only the z offset is checked: with z equal to the post's it stops walking
-                    // even if x differs.
-                    if (Math.Abs(transform.position.z - _startPosition.z) > 0)
+                    // Walks home until both x and z are the post's.
+                    if (Math.Abs(transform.position.z - _startPosition.z) > 0 || Math.Abs(transform.position.x - _startPosition.x) > 0)
                     {
                         AI.SetDestination(_startPosition);
                     }

@@ -236,7 +236,7 @@ namespace CritterCatch.Managers {
 			frogDrop = Resources.Load("Audio/Critters/Frog Drop") as AudioClip;
 			giraffeDrop = Resources.Load("Audio/Critters/Horse Drop") as AudioClip;
 			henDrop = Resources.Load("Audio/Critters/Hen Drop") as AudioClip;
-			hippoDrop = Resources.Load("Audio/Critters/Tiger Pickup") as AudioClip;
+			hippoDrop = Resources.Load("Audio/Critters/Tiger Drop") as AudioClip;
 			horseDrop = Resources.Load("Audio/Critters/Horse Drop") as AudioClip;
 			ladybugDrop = Resources.Load("Audio/Critters/Bee Drop") as AudioClip;
 			leopardDrop = Resources.Load("Audio/Critters/Tiger Drop") as AudioClip;

@@ -89,7 +89,7 @@ namespace CritterCatch.Managers
             SoundEvents.ConsumableAudio += CCAudioListener;
         }
 
-        void CCAudioListener(string msg)
+        static void CCAudioListener(string msg)
         {
             AudioManager.Instance.PlayAudio(msg);
         }
@@ -194,6 +194,7 @@ namespace CritterCatch.Managers
             if (temp == null)
             {
                 Debug.LogError("Inventory data is null!");
+                temp = GameDataManager.InventoryData = new Dictionary<string, int>();
                 // Ids run from 1 up to the entry count, so catalogue ids must stay contiguous from
                 // 1.
                 for (var i = 1; i <= GetListItemCount(); i++)

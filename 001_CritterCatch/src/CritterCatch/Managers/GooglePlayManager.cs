@@ -63,9 +63,10 @@ namespace CritterCatch.Managers
             // instead of through a callback.
             yield return new WaitForSeconds(10);
             IUserProfile[] friends = ((PlayGamesLocalUser) Social.localUser).friends;
+            // Cleared first, so signing in again does not append duplicates.
+            GoogleFriends.Clear();
             foreach (var friend in friends)
             {
-                // Ids are added without clearing the list, so signing in again appends duplicates.
                 GoogleFriends.Add(friend.id);
             }
         }

@@ -85,6 +85,7 @@ namespace CritterCatch.Managers
         public IEnumerator NeedToLogin()
         {
             _needToLoginRunning = true;
+            _needToLoginStop = false;
             if (!IsLoggedIn)
             {
                 Login();                    
@@ -262,6 +263,8 @@ namespace CritterCatch.Managers
                 case ResponseStatus.SuccessWithStale: break;
                 case ResponseStatus.InternalError:
                     Debug.LogError("Leaderboard callback error" + data.Status);
+                    // ShowLeaders then ends with an empty board instead of waiting.
+                    _isLeaderboardsEmpty = _loadedScoreData = _loadedUserData = true;
                     return;
                 case ResponseStatus.Timeout:
                     Debug.LogWarning("Are you connected to the Internet?");
@@ -273,6 +276,10 @@ namespace CritterCatch.Managers
             if (data.Valid)
             {
                 StartCoroutine(LoadScore(data));
+            }
+            else
+            {
+                _isLeaderboardsEmpty = _loadedScoreData = _loadedUserData = true;
             }
         }
 
@@ -290,6 +297,7 @@ namespace CritterCatch.Managers
                         _loadedScoreData = true;
                         _loadedUserData = true;
 
+                        done = true;
                         return;
                     }
 
@@ -320,6 +328,9 @@ namespace CritterCatch.Managers
                 {
                     if (users == null || users.Length == 0)
                     {
+                        // With no profiles the board is shown empty.
+                        _isLeaderboardsEmpty = true;
+                        done = true;
                         return;
                     }
 

@@ -473,7 +473,7 @@ namespace CritterCatch.Managers
             {
                 ObscuredPrefs.SetFloat("MusicVolume", 0.4f);
                 ObscuredPrefs.SetFloat("EffectsVolume", 0.4f);
-                ObscuredPrefs.SetFloat("QualitySetting", 1f);
+                ObscuredPrefs.SetInt("QualitySetting", 1);
                 ObscuredPrefs.SetBool("JoystickVisible", true);
             }
 
@@ -731,6 +731,9 @@ namespace CritterCatch.Managers
                 charInv["Panda"] = 1;
                 ObscuredPrefs.SetString("Character", "Panda");
             }
+            // A table seeded before a character was added lacks it; it starts locked.
+            foreach (GameObject t in selectionCharacters.Where(t => !charInv.ContainsKey(t.name)))
+                charInv.Add(t.name, 0);
 
             #endregion
             

@@ -34,7 +34,7 @@ namespace CritterCatch.Managers
             if (!string.IsNullOrEmpty(PlayerPrefs.GetString("UnityAdsTimer")))
             {
                 DateTime lastWatched;
-                DateTime.TryParse(PlayerPrefs.GetString("UnityAdsTimer"), out lastWatched);
+                DateTime.TryParse(PlayerPrefs.GetString("UnityAdsTimer"), CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWatched);
                 DateTime timerNow = DateTime.UtcNow;
 
                 // Whole hours left, truncated: 7.5 hours after the stamp gives 6-7 = -1, which
@@ -64,7 +64,7 @@ namespace CritterCatch.Managers
                 if (!string.IsNullOrEmpty(PlayerPrefs.GetString("UnityAdsTimer")))
                 {
                     DateTime lastWatched;
-                    DateTime.TryParse(PlayerPrefs.GetString("UnityAdsTimer"), out lastWatched);
+                    DateTime.TryParse(PlayerPrefs.GetString("UnityAdsTimer"), CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWatched);
                     DateTime timerNow = DateTime.UtcNow;
 
                     hours = 6 - (int)(timerNow - lastWatched).TotalHours;

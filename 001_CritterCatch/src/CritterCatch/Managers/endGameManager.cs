@@ -259,9 +259,9 @@ namespace CritterCatch.Managers{
 
 			TotalObjects = MissedPickups + TotalGoals;
 
-			// Integer division truncates: 7 of 9 gives 77. If nothing was in goal or left over,
-			// TotalObjects is 0 and this divides by zero.
-			GoalPercent = TotalGoals * 100 / TotalObjects;
+			// Integer division truncates: 7 of 9 gives 77. With nothing in goal or left over the
+			// percentage is 0.
+			GoalPercent = TotalObjects == 0 ? 0 : TotalGoals * 100 / TotalObjects;
 
 		    // Score is health times 10, plus two per critter in goal, plus coins. For example, 3
 		    // health, 12 goals and 5 coins give 30 + 24 + 5 = 59.
@@ -304,7 +304,7 @@ namespace CritterCatch.Managers{
 			}
 			else
 			{
-				if (UnitySingleton<PlayerHealth>.Instance.playerHasBeenHit)
+				if (!UnitySingleton<PlayerHealth>.Instance.playerHasBeenHit)
 				{
 					if (TotalGoals >= 15 || Score > 50)
 					{

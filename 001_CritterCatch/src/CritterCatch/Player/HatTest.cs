@@ -25,15 +25,15 @@ namespace CritterCatch.Player
             playerHead = GameObject.FindGameObjectWithTag("Head");
         }
 
-        void FixedUpdate()
+        // Keys are read in Update: GetKeyDown holds for one frame, and a frame may run no physics step.
+        void Update()
         {
             if(Input.GetKeyDown("c") && hat != null)
             {
                 DropHat();
             }
 
-            // hat is not re-checked for null here.
-            if(Input.GetKeyDown("v") && hat.activeSelf)
+            if(Input.GetKeyDown("v") && hat != null && hat.activeSelf)
             {
                 Destroy(hat);
 
@@ -48,14 +48,15 @@ namespace CritterCatch.Player
                 newPlayerHat.transform.localRotation = new Quaternion(0f, 0f, 90f, 90f);
                 newPlayerHat.tag = "Hat";
                 newPlayerHat.SetActive(true);
+                hat = newPlayerHat;
 
             }
         }
 
         public void DropHat()
         {
-            // Dropping needs both a current hat and AllowDropHat turned on.
-            if(hat && AllowDropHat)
+            // Dropping needs a current hat still worn and AllowDropHat turned on.
+            if(hat && AllowDropHat && hat.transform.parent != null)
             {
                 hat = GameObject.FindGameObjectWithTag("Hat");
 
