@@ -33,54 +33,54 @@ namespace LibraryExamples {
 
       var alice = NewClient();
       var bob = NewClient();
-      Try("C9 GetPlayer before Init", () => alice.GetPlayer("alice-device"));
+      Try("GetPlayer before Init", () => alice.GetPlayer("alice-device"));
 
-      Show("C1 Init alice-device Alice", alice.Init(ip, port, "alice-device", "Alice", "alice-secret"), r => Player(r.MyPlayer));
-      Show("C1 Init bob-device Bob", bob.Init(ip, port, "bob-device", "Bob", "bob-secret"), r => Player(r.MyPlayer));
+      Show("Init alice-device Alice", alice.Init(ip, port, "alice-device", "Alice", "alice-secret"), r => Player(r.MyPlayer));
+      Show("Init bob-device Bob", bob.Init(ip, port, "bob-device", "Bob", "bob-secret"), r => Player(r.MyPlayer));
       var intruder = NewClient();
-      Show("C1 Init alice-device with a wrong secret", intruder.Init(ip, port, "alice-device", "Mallory", "wrong"),
+      Show("Init alice-device with a wrong secret", intruder.Init(ip, port, "alice-device", "Mallory", "wrong"),
         r => Player(r.MyPlayer));
       Console.WriteLine("   still connected: " + intruder.IsConnected);
 
-      Show("C2 AddCloudKey alice-phone", alice.AddCloudKey("alice-phone"), r => Player(r.Result.Player));
-      Show("C2 GetPlayer alice-phone", bob.GetPlayer("alice-phone"), r => Player(r.Result.Player));
+      Show("AddCloudKey alice-phone", alice.AddCloudKey("alice-phone"), r => Player(r.Result.Player));
+      Show("GetPlayer alice-phone", bob.GetPlayer("alice-phone"), r => Player(r.Result.Player));
 
-      Show("C3 SetScore Alice " + Kills + " 120", alice.SetScore(Kills, 120), r => Score(r.Result.Score));
-      Show("C3 SetScore Bob " + Kills + " 250", bob.SetScore(Kills, 250), r => Score(r.Result.Score));
-      Show("C3 SetScore Alice Best Time 42", alice.SetScore("Best Time", 42), r => Score(r.Result.Score));
+      Show("SetScore Alice " + Kills + " 120", alice.SetScore(Kills, 120), r => Score(r.Result.Score));
+      Show("SetScore Bob " + Kills + " 250", bob.SetScore(Kills, 250), r => Score(r.Result.Score));
+      Show("SetScore Alice Best Time 42", alice.SetScore("Best Time", 42), r => Score(r.Result.Score));
 
-      Show("C4 GetScore mine (Alice)", alice.GetScore(Kills), r => Score(r.Result.Score));
-      Show("C4 GetScore of Bob's player", alice.GetScore(Kills, bob.MyPlayer), r => Score(r.Result.Score));
-      Show("C4 GetScore of alice-phone", bob.GetScore(Kills, "alice-phone"), r => Score(r.Result.Score));
+      Show("GetScore mine (Alice)", alice.GetScore(Kills), r => Score(r.Result.Score));
+      Show("GetScore of Bob's player", alice.GetScore(Kills, bob.MyPlayer), r => Score(r.Result.Score));
+      Show("GetScore of alice-phone", bob.GetScore(Kills, "alice-phone"), r => Score(r.Result.Score));
 
       foreach (CloudTimeFilter filter in Enum.GetValues(typeof(CloudTimeFilter)))
-        Show("C5 GetScoreboard 0..9 " + filter, alice.GetScoreboard(Kills, 0, 10, filter), r => Board(r.Result.Scores));
-      Show("C5 GetScoreboard 1..1 All", alice.GetScoreboard(Kills, 1, 1, CloudTimeFilter.All), r => Board(r.Result.Scores));
-      Show("C5 GetScoreboard of Bob's player", alice.GetScoreboard(Kills, new[] { bob.MyPlayer }), r => Board(r.Result.Scores));
-      Show("C5 GetScoreboard of alice-phone, nobody", bob.GetScoreboard(Kills, new[] { "alice-phone", "nobody" }),
+        Show("GetScoreboard 0..9 " + filter, alice.GetScoreboard(Kills, 0, 10, filter), r => Board(r.Result.Scores));
+      Show("GetScoreboard 1..1 All", alice.GetScoreboard(Kills, 1, 1, CloudTimeFilter.All), r => Board(r.Result.Scores));
+      Show("GetScoreboard of Bob's player", alice.GetScoreboard(Kills, new[] { bob.MyPlayer }), r => Board(r.Result.Scores));
+      Show("GetScoreboard of alice-phone, nobody", bob.GetScoreboard(Kills, new[] { "alice-phone", "nobody" }),
         r => Board(r.Result.Scores));
 
-      Show("C6 GetAllScores of Alice's player", bob.GetAllScores(alice.MyPlayer), r => AllScores(r.Result));
-      Show("C6 GetAllScores of bob-device", alice.GetAllScores("bob-device"), r => AllScores(r.Result));
+      Show("GetAllScores of Alice's player", bob.GetAllScores(alice.MyPlayer), r => AllScores(r.Result));
+      Show("GetAllScores of bob-device", alice.GetAllScores("bob-device"), r => AllScores(r.Result));
 
-      Show("C7 GetPlayer bob-device", alice.GetPlayer("bob-device"), r => Player(r.Result.Player));
-      Show("C7 GetPlayer nobody", alice.GetPlayer("nobody"), r => Player(r.Result.Player));
+      Show("GetPlayer bob-device", alice.GetPlayer("bob-device"), r => Player(r.Result.Player));
+      Show("GetPlayer nobody", alice.GetPlayer("nobody"), r => Player(r.Result.Player));
 
       var save = new byte[1800];
       new Random().NextBytes(save);
-      var set = Show("C8 SetBlob 0, 1800 bytes", alice.SetBlob(0, save), r => "blob id " + r.Result.BlobId);
-      Show("C8 SetBlob 0, the same bytes again", alice.SetBlob(0, save), r => "blob id " + r.Result.BlobId);
+      var set = Show("SetBlob 0, 1800 bytes", alice.SetBlob(0, save), r => "blob id " + r.Result.BlobId);
+      Show("SetBlob 0, the same bytes again", alice.SetBlob(0, save), r => "blob id " + r.Result.BlobId);
       var knownId = set.Result == null ? 0 : set.Result.BlobId;
-      Show("C8 TryGetBlob 0 knowing id " + knownId, alice.TryGetBlob(0, knownId), r => "blob id " + r.Result.Blob.LastId);
-      Show("C8 TryGetBlob 0 knowing id 0", alice.TryGetBlob(0, 0), r => "blob id " + r.Result.Blob.LastId + ", "
+      Show("TryGetBlob 0 knowing id " + knownId, alice.TryGetBlob(0, knownId), r => "blob id " + r.Result.Blob.LastId);
+      Show("TryGetBlob 0 knowing id 0", alice.TryGetBlob(0, 0), r => "blob id " + r.Result.Blob.LastId + ", "
         + r.Result.Blob.Data.Length + " bytes, same as sent: " + r.Result.Blob.Data.SequenceEqual(save));
 
-      Show("C9 SetScore with an empty score name", alice.SetScore("", 1), r => Score(r.Result.Score));
+      Show("SetScore with an empty score name", alice.SetScore("", 1), r => Score(r.Result.Score));
       alice.Disconnect();
-      Console.WriteLine("C9 Disconnect Alice: connected " + alice.IsConnected + ", initialized " + alice.IsInitialized);
+      Console.WriteLine("Disconnect Alice: connected " + alice.IsConnected + ", initialized " + alice.IsInitialized);
       bob.Dispose();
-      Console.WriteLine("C9 Dispose Bob: connected " + bob.IsConnected + ", initialized " + bob.IsInitialized);
-      Try("C9 SetScore after Disconnect", () => alice.SetScore(Kills, 1));
+      Console.WriteLine("Dispose Bob: connected " + bob.IsConnected + ", initialized " + bob.IsInitialized);
+      Try("SetScore after Disconnect", () => alice.SetScore(Kills, 1));
     }
 
     private static SbCloudClient NewClient() {

@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests.Cloud
 {
     /// <summary>
-    /// Jobs C1 to C9: SbCloudClient against the stand-in server started in the test process.
+    /// The client's jobs: SbCloudClient against the stand-in server started in the test process.
     /// </summary>
     public class CloudJobTests : IDisposable
     {
@@ -76,7 +76,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C1_InitRegistersThePlayer_AWrongSecretFailsAndDisconnects()
+        public void InitRegistersThePlayer_AWrongSecretFailsAndDisconnects()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             Assert.True(alice.IsInitialized);
@@ -91,7 +91,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C2_AnAddedCloudKeyReachesTheSamePlayer()
+        public void AnAddedCloudKeyReachesTheSamePlayer()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             Ok(alice.AddCloudKey("key-a2"));
@@ -99,7 +99,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C3_SetScoreAnswersTheRankedScore()
+        public void SetScoreAnswersTheRankedScore()
         {
             Ok(Player("key-b", "Bob").SetScore(Kills, 20));
             SbCloudRequestSetScore set = Ok(Player("key-a", "Alice").SetScore(Kills, 10));
@@ -108,7 +108,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C4_GetScoreMineByPlayerAndByCloudKey()
+        public void GetScoreMineByPlayerAndByCloudKey()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             SbCloudClient bob = Player("key-b", "Bob");
@@ -136,7 +136,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C5_GetScoreboardByPageWithEachFilterByPlayersAndByCloudKeys()
+        public void GetScoreboardByPageWithEachFilterByPlayersAndByCloudKeys()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             SbCloudClient bob = Player("key-b", "Bob");
@@ -155,7 +155,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C6_GetAllScoresByPlayerAndByCloudKey()
+        public void GetAllScoresByPlayerAndByCloudKey()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             Ok(alice.SetScore("1", 5));
@@ -169,7 +169,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C7_GetPlayerByCloudKey()
+        public void GetPlayerByCloudKey()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             Player("key-b", "Bob");
@@ -180,7 +180,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C8_SetBlobIgnoresTheSameBytes_TryGetBlobGivesTheNewerBlobOrFails()
+        public void SetBlobIgnoresTheSameBytes_TryGetBlobGivesTheNewerBlobOrFails()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             byte[] save = Enumerable.Range(0, 1800).Select(i => (byte)(i % 7)).ToArray();
@@ -202,7 +202,7 @@ namespace Tests.Cloud
         }
 
         [Fact]
-        public void C9_BadFieldIsAnError_DisconnectAndDisposeEndTheClient_CallsBeforeInitThrow()
+        public void BadFieldIsAnError_DisconnectAndDisposeEndTheClient_CallsBeforeInitThrow()
         {
             SbCloudClient alice = Player("key-a", "Alice");
             SbCloudRequestSetScore bad = alice.SetScore("", 1);

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.Host
 {
     /// <summary>
-    /// A round's jobs (G5 to G13, G15, G16, G22, G32, G33), each from the menu as a person types them, then
+    /// A round's jobs, each from the menu as a person types them, then
     /// the rules they rest on. A round lasts 120 s; where a test needs its end, it moves the end closer
     /// (<see cref="SkipTo"/>), as the Time item moves it further.
     /// </summary>
@@ -37,7 +37,7 @@ namespace Tests.Host
         // ---- the jobs ----
 
         [Fact]
-        public void G5_PlayLoadsTheLevelWithItsManagers()
+        public void PlayLoadsTheLevelWithItsManagers()
         {
             Start();
             ObscuredPrefs.SetInt("QualitySetting", 4);
@@ -55,7 +55,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G6_TheRoundSpawnsCrittersCandyCoinsAndCagedCrittersTheButtonsFree()
+        public void TheRoundSpawnsCrittersCandyCoinsAndCagedCrittersTheButtonsFree()
         {
             Enter();
             // 35 in the spawn box, 12 on the critter spots, 3 held up by the drop button.
@@ -84,7 +84,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G7_TheJoystickWalksAndTurnsThePlayer()
+        public void TheJoystickWalksAndTurnsThePlayer()
         {
             Enter();
             Vector3 start = PlayerAt;
@@ -101,7 +101,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G8_PickUpAndDropWithKeysAndButtonsSlowsAndGivesSpeedBack()
+        public void PickUpAndDropWithKeysAndButtonsSlowsAndGivesSpeedBack()
         {
             Enter();
             Collect(3, "key Space", "click Button_Pickup", "key Space");
@@ -117,7 +117,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G9_ACritterInAGoalCountsAndTakenOutDoesNot_CoinsCount()
+        public void ACritterInAGoalCountsAndTakenOutDoesNot_CoinsCount()
         {
             Enter();
             Collect(2);
@@ -136,7 +136,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G10_ChasersChaseGuardsKeepTheirPostsACatchCostsAHeartAndStopsThem()
+        public void ChasersChaseGuardsKeepTheirPostsACatchCostsAHeartAndStopsThem()
         {
             Enter(3);
             GameObject[] chasers = Tagged("AI"), guards = Tagged("AIGuard");
@@ -169,7 +169,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G11_TheTimerCountsDownWarnsUnder20AndEndsTheRoundAt1()
+        public void TheTimerCountsDownWarnsUnder20AndEndsTheRoundAt1()
         {
             Enter();
             _device.Do("wait 1");
@@ -190,7 +190,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G12_AWinShowsStatsAndStarsCreditsCoinsClearsItemsSavesStarsAndTheMenuShowsThem()
+        public void AWinShowsStatsAndStarsCreditsCoinsClearsItemsSavesStarsAndTheMenuShowsThem()
         {
             Enter(1, "Speed1");
             Assert.Equal(9, ObscuredPrefs.GetInt("equippedItems0"));
@@ -214,7 +214,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G13_PostingTheScoreAsksForANameFirstAndTheBoardShowsIt()
+        public void PostingTheScoreAsksForANameFirstAndTheBoardShowsIt()
         {
             Start(null);
             Enter();
@@ -240,7 +240,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G15_ItemsEquippedInTheMenuAreUsedInTheRoundAndLeaveTheSave()
+        public void ItemsEquippedInTheMenuAreUsedInTheRoundAndLeaveTheSave()
         {
             Enter(3, "Speed3", "Special_Time", "Stun3");
             float end = GameTimeManager.Instance.EndTime;
@@ -261,7 +261,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G16_TheChosenAnimalSpawnsWithItsSpeedAndWeight()
+        public void TheChosenAnimalSpawnsWithItsSpeedAndWeight()
         {
             Start("Me", "Cat");
             _device.Do("click GoToCharacterSelect", "click Cat");
@@ -273,7 +273,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G22_PauseResumeReplayAndQuitToTheMenu()
+        public void PauseResumeReplayAndQuitToTheMenu()
         {
             Enter();
             _device.Do("click Button_Pause", "wait 1");
@@ -302,7 +302,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G32_LoadingProgressAndTheBundleLoadLevel001()
+        public void LoadingProgressAndTheBundleLoadLevel001()
         {
             _device.Start(true, "LevelLoader");
             var progress = UnityEngine.Object.FindObjectOfType<LoadingProgress>();
@@ -337,7 +337,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G33_TheHatDropsWithCWhenAllowedAndSwapsWithV()
+        public void TheHatDropsWithCWhenAllowedAndSwapsWithV()
         {
             Enter();
             HatTest.Instance.AllowDropHat = false;
@@ -371,7 +371,7 @@ namespace Tests.Host
         // ---- the rules ----
 
         /// <summary>
-        /// The back key in a round (G24): with no panel open it asks to quit to the menu and stops the clock; back
+        /// The back key in a round: with no panel open it asks to quit to the menu and stops the clock; back
         /// again or no closes the question and resumes; yes goes to the menu.
         /// </summary>
         [Fact]

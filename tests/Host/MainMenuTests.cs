@@ -18,7 +18,7 @@ using Xunit;
 namespace Tests.Host
 {
     /// <summary>
-    /// The menu's jobs (G1 to G4, G14, G16 to G21, G24 to G31, G34), each from its start, as a person types them.
+    /// The menu's jobs, each from its start, as a person types them.
     /// </summary>
     [Collection("Host")]
     public class MainMenuTests : IDisposable
@@ -68,7 +68,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G1_StartUpLoadsTheSaveAndAsksForANameOnce()
+        public void StartUpLoadsTheSaveAndAsksForANameOnce()
         {
             _device.WriteSave(Save(250, null, (1, 1, 2)));
             _device.Start();
@@ -86,7 +86,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G2_SaveIsWrittenAndComesBackFromTheCloudOnAnotherDataFolder()
+        public void SaveIsWrittenAndComesBackFromTheCloudOnAnotherDataFolder()
         {
             _device.Start();
             _device.Do("call ButtonPress.ShowUnityRewardAd");
@@ -103,7 +103,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G3_FirstRunGoesToTheTutorialThenTheGridShowsUnlocksAndUnlockLevelsOpensAll()
+        public void FirstRunGoesToTheTutorialThenTheGridShowsUnlocksAndUnlockLevelsOpensAll()
         {
             _device.Start();
             string output = _device.Do("click GoToLevelSelect");
@@ -129,7 +129,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G4_DifficultyPanelShowsLocksStarsAndTextAndUnlockDifficultiesOpensAll()
+        public void DifficultyPanelShowsLocksStarsAndTextAndUnlockDifficultiesOpensAll()
         {
             _device.WriteSave(Save(0, "Me", (1, 5, 2), (1, 15, 1)));
             _device.Start();
@@ -155,7 +155,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G14_InventoryShowsCostsAndQuantitiesAndEquipsAndUnequips()
+        public void InventoryShowsCostsAndQuantitiesAndEquipsAndUnequips()
         {
             _device.Start();
             string shown = _device.Do("click GoToInventory", "show Stun3");
@@ -175,7 +175,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G16_CharacterSelectChoosesAnOwnedAnimalAndOffersAnUnownedOneUnpaid()
+        public void CharacterSelectChoosesAnOwnedAnimalAndOffersAnUnownedOneUnpaid()
         {
             SaveData save = Save();
             foreach (string c in MainScene.Characters) save.CharactersUnlocked[c] = c == "Panda" || c == "Cat" ? 1 : 0;
@@ -206,7 +206,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G17_CoinsBuyingStaysUnpaidAnAdAndInvitesCredit()
+        public void CoinsBuyingStaysUnpaidAnAdAndInvitesCredit()
         {
             _device.Start();
             _device.Do("click Button_GetCoins", "click Button_Buy1000");
@@ -236,7 +236,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G18_LeaderboardsShowTheBoardMyScoreAllMyScoresAndAListedPlayersScores()
+        public void LeaderboardsShowTheBoardMyScoreAllMyScoresAndAListedPlayersScores()
         {
             string bob = "bob" + _device.Id, alice = "alice" + _device.Id;
             PostScore(bob, "Bob", "15", 80);
@@ -272,7 +272,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G19_CloudNameIsAskedChecksLettersAndDigitsAndIsSaved()
+        public void CloudNameIsAskedChecksLettersAndDigitsAndIsSaved()
         {
             _device.Start();
             _device.Do("click Button_Options", "click Button_SetName");
@@ -295,7 +295,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G20_SettingsSetVolumesQualityAndTheJoystick()
+        public void SettingsSetVolumesQualityAndTheJoystick()
         {
             _device.Start();
             string output = _device.Do("click Button_Options", "slide MusicVolumeSlider 0.8", "slide EfectsVolumeSlider 0.2",
@@ -315,7 +315,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G21_EventsPlayTheirSounds()
+        public void EventsPlayTheirSounds()
         {
             _device.WriteSave(Save());
             _device.Start();
@@ -333,7 +333,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G24_BackKeyClosesTheTopPanelAsksToQuitAndKeepsMessageAndNamePanels()
+        public void BackKeyClosesTheTopPanelAsksToQuitAndKeepsMessageAndNamePanels()
         {
             _device.Start();
             _device.Do("click Button_Options", "slide QualitySetting 2", "key Escape");
@@ -354,7 +354,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G25_GooglePlaySignInAndOutWithTheAccountLabel()
+        public void GooglePlaySignInAndOutWithTheAccountLabel()
         {
             _device.Start();
             string output = _device.Do("click Button_Social", "click Button_GoogleLogin");
@@ -367,7 +367,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G26_FacebookNameLabelAndScoreShare()
+        public void FacebookNameLabelAndScoreShare()
         {
             _device.Start();
             string output = _device.Do("click Button_Social", "call ButtonPress.ShowFacebookUsername", "click Button_FacebookShare");
@@ -377,7 +377,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G27_DeleteTheSaveAndClearThePreferences()
+        public void DeleteTheSaveAndClearThePreferences()
         {
             _device.WriteSave(Save(50, "Me", (1, 1, 3)));
             _device.Start();
@@ -393,7 +393,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G28_OfflineStartShowsNotConnectedAndUsesTheLocalSave()
+        public void OfflineStartShowsNotConnectedAndUsesTheLocalSave()
         {
             _device.WriteSave(Save(70));
             _device.Start(online: false);
@@ -408,7 +408,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G29_RatingPromptOnTheSixthStartAndStorePagesAndFrameSettings()
+        public void RatingPromptOnTheSixthStartAndStorePagesAndFrameSettings()
         {
             for (int start = 1; start <= 6; start++)
             {
@@ -427,7 +427,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G30_ExampleCloudPass()
+        public void ExampleCloudPass()
         {
             _device.Start();
             _device.Do("call ExampleSpellbookCloudManager.Begin");
@@ -448,7 +448,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G31_GooglePlaySavedGameOpenSaveLoadDelete()
+        public void GooglePlaySavedGameOpenSaveLoadDelete()
         {
             _device.WriteSave(Save(10));
             _device.Start();
@@ -463,7 +463,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G34_UnityCloudLoggerWritesTheClientsLogToTheConsole()
+        public void UnityCloudLoggerWritesTheClientsLogToTheConsole()
         {
             _device.Start();
             var client = new SbCloudClient(new UnityGZipCompression(), "CritterCatchLive", new SpellbookUnityCloudLogger());

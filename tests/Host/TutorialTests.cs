@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Host
 {
-    /// <summary>The tutorial (G23) a first run goes to, and the order of its steps.</summary>
+    /// <summary>The tutorial a first run goes to, and the order of its steps.</summary>
     [Collection("Host")]
     public class TutorialTests : IDisposable
     {
@@ -24,7 +24,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void G23_TheFirstRunPlaysTheTutorialToItsEndAndBackToTheMenu()
+        public void TheFirstRunPlaysTheTutorialToItsEndAndBackToTheMenu()
         {
             Begin();
             string[] prompts = { "Tutorial1", "Tutorial2", "Tutorial3", "Tutorial4", "Tutorial5", "Tutorial6Panel", "WinPanel" };

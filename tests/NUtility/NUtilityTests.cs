@@ -49,7 +49,7 @@ namespace Tests.NUtility {
     }
 
     [Fact]
-    public void N1_TimeTextsShowUtcTicksInLocalTime() {
+    public void TimeTextsShowUtcTicksInLocalTime() {
       var utc = new DateTime(2021, 3, 4, 15, 6, 7, DateTimeKind.Utc);
       var local = utc.ToLocalTime();
       var display = TimeHelper.GetDisplayTime(utc.Ticks);
@@ -60,7 +60,7 @@ namespace Tests.NUtility {
     }
 
     [Fact]
-    public void N2_ActivatorBuildsNewObjects() {
+    public void ActivatorBuildsNewObjects() {
       var activator = typeof(Made).GetConstructor(Type.EmptyTypes).GetActivator<Made>();
       var first = activator();
       var second = activator();

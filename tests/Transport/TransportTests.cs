@@ -27,7 +27,7 @@ namespace Tests.Transport {
     }
 
     [Fact]
-    public void T1_ConnectCompletesTheIVHandshakeOrFailsOnce() {
+    public void ConnectCompletesTheIVHandshakeOrFailsOnce() {
       var client = TestClient.Connect(StartServer(TransportHeader.HEADER_U32), TransportHeader.HEADER_U32);
       Assert.Equal(1, client.Connects);
       Assert.Equal(16, client.Connection.IV.Length);
@@ -55,7 +55,7 @@ namespace Tests.Transport {
     [InlineData(TransportHeader.HEADER_U8, 255)]
     [InlineData(TransportHeader.HEADER_U16, 65535)]
     [InlineData(TransportHeader.HEADER_U32, 300000)]
-    public void T2_MessagesOfEachHeaderSizeAreEchoedAndCounted(TransportHeader header, int max) {
+    public void MessagesOfEachHeaderSizeAreEchoedAndCounted(TransportHeader header, int max) {
       var client = TestClient.Connect(StartServer(header), header);
       var connection = client.Connection;
       var sizes = new[] { 1, 200, max };
@@ -153,7 +153,7 @@ namespace Tests.Transport {
     }
 
     [Fact]
-    public void T3_DisconnectCallsDisconnectedOnce() {
+    public void DisconnectCallsDisconnectedOnce() {
       var port = StartServer(TransportHeader.HEADER_U8);
       var client = TestClient.Connect(port, TransportHeader.HEADER_U8);
       client.Connection.Disconnect(true);
