@@ -287,13 +287,13 @@ namespace Spellbook.Transport.Base
                         }
                     }
 
-                    var complete = false;
+                    var pending = false;
                     try
                     {
                         // A false return means the next read already finished synchronously and no
                         // Completed event will fire, so the loop handles it here rather than
                         // recursing.
-                        complete = socket.ReceiveAsync(_recvArgs);
+                        pending = socket.ReceiveAsync(_recvArgs);
                     }
                     catch (ObjectDisposedException) { break; }
                     catch (Exception ex)
@@ -302,7 +302,7 @@ namespace Spellbook.Transport.Base
                         break;
                     }
 
-                    if (!complete)
+                    if (!pending)
                         continue;   // completed synchronously, no event will fire, continue here
 
                     // The read is pending; its Completed event will re-enter this handler.
@@ -472,7 +472,7 @@ namespace Spellbook.Transport.Base
 
         private bool SendSocket(byte[] bytes, int length, byte[] bheader, int lheader)
         {
-            var complete = false;
+            var pending = false;
             // A non-null UserToken marks a send in flight; InternalSend and Disconnect read it
             // under _sendLock.
             _sendArgs.UserToken = this;
@@ -508,7 +508,7 @@ namespace Spellbook.Transport.Base
             try
             {
                 _sendArgs.UserToken = this; // mark we are sending so we can actually detect send complete
-                complete = socket.SendAsync(_sendArgs);
+                pending = socket.SendAsync(_sendArgs);
                 disconnect = false;
             }
             catch (ObjectDisposedException)
@@ -526,7 +526,7 @@ namespace Spellbook.Transport.Base
 
             // if pending, we will lazily receive the event
             // if not pending, the send is done now
-            if (!complete)
+            if (!pending)
             {
                 // A synchronous completion raises no event, so the in-flight mark and the counters
                 // are handled here and the caller must send any queued item.
@@ -536,7 +536,7 @@ namespace Spellbook.Transport.Base
             }
 
             // True means the send is pending and SendCompleted will follow.
-            return complete;
+            return pending;
         }
 
         private void SendCompleted(object sender, SocketAsyncEventArgs e)
@@ -578,13 +578,13 @@ namespace Spellbook.Transport.Base
                         // The next item is sent while holding the lock, so InternalSend cannot
                         // start a second send on _sendArgs at the same time.
                         var q = _toSend.Dequeue();
-                        var complete = SendSocket(q.Buffer, q.Length, q.Header, q.HeaderLength);
+                        var pending = SendSocket(q.Buffer, q.Length, q.Header, q.HeaderLength);
 
                         q.Reset();
 
                         // if the send is pending, this handler will be re-invoked
                         // otherwise we just loop around and continue the stuff in sendqueue
-                        if (_poolQs.Count < 1000 && complete)
+                        if (_poolQs.Count < 1000 && pending)
                             break;
                     }
                 }

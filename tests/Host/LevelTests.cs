@@ -629,12 +629,12 @@ namespace Tests.Host
         /// From the menu into Level_001: level select, level 1, the difficulty button (0 to 6, the ones past 3
         /// unlocked first), the items equipped in the inventory, Play.
         /// </summary>
-        private void Enter(int difficulty = 1, params string[] items)
+        private void Enter(int difficultyButton = 1, params string[] items)
         {
             if (_device.Host == null) Start();
             var commands = new List<string> { "click GoToLevelSelect", "click Button_Level1" };
-            if (difficulty > 3) commands.AddRange(new[] { "click UnlockDifficulties", "click Button_Level1" });
-            commands.Add("click Button_DifficultySelect" + difficulty);
+            if (difficultyButton > 3) commands.AddRange(new[] { "click UnlockDifficulties", "click Button_Level1" });
+            commands.Add("click Button_DifficultySelect" + difficultyButton);
             if (items.Length > 0) commands.Add("click GoToInventory");
             commands.AddRange(items.Select(i => "click " + i));
             commands.Add("click Play");

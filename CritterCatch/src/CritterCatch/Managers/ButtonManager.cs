@@ -272,8 +272,8 @@ namespace CritterCatch.Managers
                 return;
             }
 
-            Button butBut = buttonObject.GetComponent<Button>();
-            AddButtonListener(butBut, method);
+            Button button = buttonObject.GetComponent<Button>();
+            AddButtonListener(button, method);
         }
 
         /// <summary>

@@ -216,13 +216,10 @@ namespace CritterCatch.Managers
             Application.LoadLevel(2);
         }
 
-        /// <summary>
-        /// The local named difficulty actually holds the selected level index.
-        /// </summary>
         public void LoadLevel()
         {
             UnPause();
-            var difficulty = ObscuredPrefs.GetInt("SelectedLevel");
+            var selectedLevel = ObscuredPrefs.GetInt("SelectedLevel");
             UnitySingleton<UIManager>.Instance.TogglePanel("LoadingPanel", true);
             var percent = GameObject.Find("LoadingPercent").GetComponent<TextMeshProUGUI>();
             var progressBar = GameObject.Find("ProgressBar").transform.FindChild("Bar").gameObject;

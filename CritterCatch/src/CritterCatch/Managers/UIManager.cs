@@ -1009,7 +1009,7 @@ namespace CritterCatch.Managers
             }
             // Records whether the saved character matched any model. If none matched, the
             // selection falls back to Panda and is saved again.
-            bool weirdLostCharBugFix = false;
+            bool savedCharacterFound = false;
             foreach (GameObject obj in inventoryCharacters)
             {
                 if (obj.name != character)
@@ -1020,11 +1020,11 @@ namespace CritterCatch.Managers
                 {
 
                     obj.SetActive(true);
-                    weirdLostCharBugFix = true;
+                    savedCharacterFound = true;
                 }
 
             }
-            if (!weirdLostCharBugFix)
+            if (!savedCharacterFound)
             {
                 foreach (GameObject charToShowAsDefault in inventoryCharacters)
                 {
