@@ -346,7 +346,7 @@ namespace UnityEngine
             // frame runs, so a cloud reply its coroutines read at once never meets the old objects.
             ProcessDestroys();
             frameCount++;
-            Time.Advance(1f / 60f);
+            Time.Advance(EngineHost.FrameTime);
             RunStarts();
             for (Time.sinceFixedStep += Time.deltaTime; Time.sinceFixedStep >= Time.fixedDeltaTime - 1e-6f; Time.sinceFixedStep -= Time.fixedDeltaTime)
             {

@@ -39,7 +39,7 @@ namespace CritterCatch.Managers
 
                 // Whole hours left, truncated: 7.5 hours after the stamp gives 6-7 = -1, which
                 // resets the count.
-                hours = 6 - (int)(timerNow - lastWatched).TotalHours;
+                hours = CritterCatchConstants.UnityAdTimeLimit - (int)(timerNow - lastWatched).TotalHours;
             }
 
             if (hours != null)
@@ -52,7 +52,7 @@ namespace CritterCatch.Managers
                 }
             }
 
-            if (PlayerPrefs.GetInt("UnityAdsLimit") >= 4)
+            if (PlayerPrefs.GetInt("UnityAdsLimit") >= CritterCatchConstants.UnityAdViewLimit)
             {
                 if (string.IsNullOrEmpty(PlayerPrefs.GetString("UnityAdsTimer")))
                 {
@@ -67,7 +67,7 @@ namespace CritterCatch.Managers
                     DateTime.TryParse(PlayerPrefs.GetString("UnityAdsTimer"), CultureInfo.InvariantCulture, DateTimeStyles.None, out lastWatched);
                     DateTime timerNow = DateTime.UtcNow;
 
-                    hours = 6 - (int)(timerNow - lastWatched).TotalHours;
+                    hours = CritterCatchConstants.UnityAdTimeLimit - (int)(timerNow - lastWatched).TotalHours;
                 }
 
                 UnitySingleton<MessageManager>.Instance.DisplayMessage("You have reached the limit of 4 ads every 6 hours, please use our other ways to buy/earn coins - " + hours + " hours remaining.");
