@@ -154,9 +154,8 @@ namespace CritterCatchHost
         {
             GameObject panel = Panel("CharacterSelect", canvas);
             Transform list = Ui("CharacterSelectPanel", Ui("Panel", panel.transform).transform).transform;
-            foreach (string c in Characters)
+            foreach (string name in Characters)
             {
-                string name = c;
                 Transform button = Button(name, list, () => Character.Instance.TryToSetCharacter(name)).transform;
                 Ui("Model", button, null, typeof(Animator));
                 Image("LockedCharacter", button);

@@ -311,14 +311,11 @@ namespace CritterCatch.Managers
         {
             if (equippedArray[equippedSlot] != 0)
             {
-                var X = equippedArray[equippedSlot];
                 // Only the slot's zero or non-zero test reads equippedArray. The item id used for
                 // the lookup is re-read from the "equippedItems" prefs, so both must hold the same
                 // id or the effect comes from a different item.
-                var XString = X.ToString();
-
-                XString = ObscuredPrefs.GetInt("equippedItems" + equippedSlot).ToString();
-                equippedEffect = consumableList[XString][4];
+                var itemKey = ObscuredPrefs.GetInt("equippedItems" + equippedSlot).ToString();
+                equippedEffect = consumableList[itemKey][4];
                 return equippedEffect;
             }
             return "Blank";
